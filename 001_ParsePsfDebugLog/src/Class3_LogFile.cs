@@ -70,10 +70,7 @@ namespace ParsePsfDebugLog
                                     Class3_ProcessList.Add(Class3_Process);
                                 }
                                 Class3_Process.AddClass3_ParsedLine(ParsedLine);
-                                // Checks the module of the process's first incident, not the
-                                // module of this line, so a module met only in later incidents
-                                // never sets its flag.
-                                switch(Class3_Process.EventIncidents3List[0].Module)
+                                switch(ParsedLine.Module)
                                 {
                                     case "l":
                                         HasAny_Launcher = true;
@@ -114,10 +111,9 @@ namespace ParsePsfDebugLog
                         if (SnapAt >= SnapDiff)
                         {
                             // Integer division happens before the conversion to double. For
-                            // example progress 5000 and length 20000 gives 25, which is then
-                            // reported as 2500 because of the extra factor of 100.
+                            // example progress 5000 and length 20000 gives 25.
                             double percentDone = (progress * 100) / length;
-                            worker.ReportProgress((int)(percentDone) * 100);
+                            worker.ReportProgress((int)(percentDone));
                             long inSnapDiff = progress / SnapDiff;
                             // Keeps the remainder past the last whole step, so the next report
                             // falls due at the next multiple of SnapDiff.

@@ -75,10 +75,7 @@ namespace ParsePsfDebugLog
                                 }
                                 currentEventProcess.AddParsedLine3(parsedLine);
 
-                                // Only the first incident of the process is checked here, not the
-                                // one that got this line. Flags for modules that appear later in a
-                                // process can stay false.
-                                switch (currentEventProcess.EventIncidents3List[0].Module)
+                                switch (parsedLine.Module)
                                 {
                                     case "l": HasAny_Launcher = true;
                                         break;
@@ -110,9 +107,7 @@ namespace ParsePsfDebugLog
                         if (lastReadBytes >= BytesPerProgressbar)
                         {
                             double percentage = (double)(totalReadBytes * 100.0 / totalBytes);
-                            // The whole-number percentage is multiplied by 100, so 37% is reported
-                            // as 3700. The final call passes 100.
-                            worker.ReportProgress((int)(percentage) * 100);
+                            worker.ReportProgress((int)(percentage));
                             long multiple = totalReadBytes / BytesPerProgressbar;
                             // The remainder is carried into the next step, so reports stay near
                             // multiples of the step size.
