@@ -130,7 +130,7 @@ namespace MSIXDeploy
 			string command = "Remove-AppXPackage -Package '" + packageFullName + "'";
 			// The command runs through the shared PowerShell helper with the process's current
 			// directory as the working directory.
-			MainWindow.PsHelper(command, Environment.CurrentDirectory);
+			MainWindow.PsHelperOutsideContainer(command, Environment.CurrentDirectory);
 		}
 	}
 }

@@ -58,17 +58,17 @@ namespace MSIXDeploy
             {
                 switch(package.Id.Architecture)
                 {
-                    case Windows.System.ProcessorArchitecture.X86:
+                    case global::Windows.System.ProcessorArchitecture.X86:
                         return "X86";
-                    case Windows.System.ProcessorArchitecture.Arm:
+                    case global::Windows.System.ProcessorArchitecture.Arm:
                         return "Arm";
-                    case Windows.System.ProcessorArchitecture.X64:
+                    case global::Windows.System.ProcessorArchitecture.X64:
                         return "X64";
-                    case Windows.System.ProcessorArchitecture.Neutral:
+                    case global::Windows.System.ProcessorArchitecture.Neutral:
                         return "Neutral";
-                    case Windows.System.ProcessorArchitecture.Arm64:
+                    case global::Windows.System.ProcessorArchitecture.Arm64:
                         return "Arm64";
-                    case Windows.System.ProcessorArchitecture.X86OnArm64:
+                    case global::Windows.System.ProcessorArchitecture.X86OnArm64:
                         return "X86OnArm64";
                     default:
                         return "Unknown";
@@ -96,15 +96,15 @@ namespace MSIXDeploy
             {
                 switch(package.SignatureKind)
                 {
-                    case Windows.ApplicationModel.PackageSignatureKind.None:
+                    case global::Windows.ApplicationModel.PackageSignatureKind.None:
                         return "None";
-                    case Windows.ApplicationModel.PackageSignatureKind.Developer:
+                    case global::Windows.ApplicationModel.PackageSignatureKind.Developer:
                         return "Developer";
-                    case Windows.ApplicationModel.PackageSignatureKind.Enterprise:
+                    case global::Windows.ApplicationModel.PackageSignatureKind.Enterprise:
                         return "Enterprise";
-                    case Windows.ApplicationModel.PackageSignatureKind.Store:
+                    case global::Windows.ApplicationModel.PackageSignatureKind.Store:
                         return "Store";
-                    case Windows.ApplicationModel.PackageSignatureKind.System:
+                    case global::Windows.ApplicationModel.PackageSignatureKind.System:
                         return "System";
                     default :
                         return "Unknown";

@@ -129,7 +129,7 @@ namespace MSIXDeploy
         public void UnInstallInstalledPackageItem()
         {
             string packageFullName = this.appxPackage.PackageFullName;
-            MainWindow.PsHelper("Remove-AppXPackage -Package '" + (packageFullName ?? "").Replace("'", "''") + "'", Environment.CurrentDirectory);
+            MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + (packageFullName ?? "").Replace("'", "''") + "'", Environment.CurrentDirectory);
         }
     }
 }

@@ -1,7 +1,5 @@
 namespace MSIXDeploy
 {
-    using ControlzEx.Standard;
-    using Microsoft.WindowsAPICodePack.Dialogs;
     using MSIXDeploy.SharedPackageContainer;
     using System;
     using System.Collections.ObjectModel;
@@ -11,7 +9,6 @@ namespace MSIXDeploy
     using System.Management;
     using System.Management.Automation;
     using System.Management.Automation.Runspaces;
-    using System.Runtime.Remoting.Messaging;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;

@@ -134,7 +134,7 @@ namespace MSIXDeploy
             {
                 if (this.IsMSIXBundle == false)
                 {
-                    return System.Windows.Application.Current.Resources["ConditionImportandBad"] as SolidColorBrush;
+                    return System.Windows.Application.Current.Resources["ConditionImportantBad"] as SolidColorBrush;
                 }
                 return System.Windows.Application.Current.Resources["ConditionImportantGood"] as SolidColorBrush;
             }

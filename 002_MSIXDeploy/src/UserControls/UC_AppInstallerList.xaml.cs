@@ -1,4 +1,3 @@
-using MSIXDeploy.JsonClass;
 using System;
 using System.Windows;
 using System.Windows.Controls;
