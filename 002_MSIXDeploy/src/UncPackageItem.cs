@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Xml;
+using MSIXDeploy.UserControls;
 
 namespace MSIXDeploy
 {
@@ -29,34 +30,53 @@ namespace MSIXDeploy
         public DeployedPackageGenericItem MatchingDeployedPackageItem { get; set; }
 
         /// <summary>
-        /// An unreadable or non-zip file throws, so no item is created.
+        /// An unreadable or non-zip file throws, so no item is created. When stats is given, the
+        /// package is counted in it.
         /// </summary>
-        public UncPackageItem(FileInfo file, string basefolder)
+        public UncPackageItem(FileInfo file, string basefolder, UncStatsCount stats = null)
         {
             PackageFilePath = file.FullName;
             PackageRelativePath = "[UncBase]" + file.FullName.Substring(basefolder.Length);
-            QueryUncPackageItem();
+            ReadPackage(stats);
         }
 
         /// <summary>
-        /// Reads the package file again: its time, the Identity of its AppxManifest.xml and whether
-        /// it holds a PsfLauncher.
+        /// Reads the package file again.
         /// </summary>
         public void QueryUncPackageItem()
         {
+            ReadPackage(null);
+        }
+
+        /// <summary>
+        /// Reads the file's time, the Identity of its AppxManifest.xml and whether it holds a
+        /// PsfLauncher; with stats, also counts what the package holds: PSF executables, the
+        /// fixups its config.json names, WebView2 files, and the manifest's installed location
+        /// virtualization, service extension and unvirtualized resources capability.
+        /// </summary>
+        private void ReadPackage(UncStatsCount stats)
+        {
             LastWriteTimeUtc = File.GetLastWriteTimeUtc(PackageFilePath);
             UsesPsf = false;
+            bool ftaCom = false, webView2 = false;
+            string config = "";
+            XmlDocument manifest = new XmlDocument { XmlResolver = null };
             using (ZipArchive zipArchive = ZipFile.OpenRead(PackageFilePath))
             {
                 foreach (ZipArchiveEntry entry in zipArchive.Entries)
                 {
-                    if (entry.Name.StartsWith("PsfLauncher", StringComparison.OrdinalIgnoreCase))
+                    UsesPsf |= entry.Name.StartsWith("PsfLauncher", StringComparison.OrdinalIgnoreCase);
+                    ftaCom |= entry.Name.StartsWith("PsfFtaCom", StringComparison.OrdinalIgnoreCase);
+                    webView2 |= entry.Name.Contains("WebView2", StringComparison.OrdinalIgnoreCase);
+                    if (entry.Name.Equals("config.json", StringComparison.OrdinalIgnoreCase))
                     {
-                        UsesPsf = true;
+                        using (StreamReader reader = new StreamReader(entry.Open()))
+                        {
+                            config += reader.ReadToEnd();
+                        }
                     }
                     else if (entry.FullName.Equals("AppxManifest.xml", StringComparison.OrdinalIgnoreCase))
                     {
-                        XmlDocument manifest = new XmlDocument { XmlResolver = null };
                         using (Stream stream = entry.Open())
                         {
                             manifest.Load(stream);
@@ -73,6 +93,26 @@ namespace MSIXDeploy
             {
                 PackageFamilyName = Manifest_Name + "_" + Base32Encoding.ComputePublisherIdHash(Manifest_Publisher);
             }
+            if (stats == null) return;
+
+            string categories = "", capabilities = "";
+            foreach (XmlElement element in manifest.GetElementsByTagName("*"))
+            {
+                categories += " " + element.GetAttribute("Category") + " ";
+                if (element.LocalName == "Capability") capabilities += " " + element.GetAttribute("Name") + " ";
+            }
+            stats.TotalPkgs++;
+            if (UsesPsf) stats.PsfLaunchers++;
+            if (ftaCom) stats.PsfFtaComs++;
+            if (config.Contains("FileRedirectionFixup", StringComparison.OrdinalIgnoreCase)) stats.PsfFrfFixups++;
+            if (config.Contains("MFRFixup", StringComparison.OrdinalIgnoreCase)) stats.PsfMfrFixups++;
+            if (config.Contains("RegLegacyFixups", StringComparison.OrdinalIgnoreCase)) stats.PsfRegLegs++;
+            if (config.Contains("DynamicLibraryFixup", StringComparison.OrdinalIgnoreCase)) stats.PsfDynDlls++;
+            if (config.Contains("EnvVarFixup", StringComparison.OrdinalIgnoreCase)) stats.PsfEnvVars++;
+            if (categories.Contains(" windows.installedLocationVirtualization ")) stats.Ilvs++;
+            if (webView2) stats.WebView2s++;
+            if (categories.Contains(" windows.service ")) stats.Services++;
+            if (capabilities.Contains(" unvirtualizedResources ")) stats.UnVirtualizeds++;
         }
 
         public void InstallUncPackageItem()

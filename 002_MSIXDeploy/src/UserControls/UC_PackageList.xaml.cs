@@ -1095,7 +1095,7 @@ namespace MSIXDeploy.UserControls
             return AppId;
         }
 
-        private bool DoesManifestHaveIlv(string filename)
+        internal bool DoesManifestHaveIlv(string filename)
         {
             try
             {

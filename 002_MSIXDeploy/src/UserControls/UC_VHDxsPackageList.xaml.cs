@@ -567,7 +567,7 @@ namespace MSIXDeploy.UserControls
             // otherwise close the string.
             return value.Replace("`", "``").Replace("$", "`$").Replace("\"", "`\"").Replace("\u201C", "`\u201C").Replace("\u201D", "`\u201D").Replace("\u201E", "`\u201E");
         }
-        private DeployedVHDxsPackageItem GetDeploymentStateOfUnc(string pUncPath)
+        internal DeployedVHDxsPackageItem GetDeploymentStateOfUnc(string pUncPath)
         {
             DeployedVHDxsPackageItem dvItem = null;
             try
