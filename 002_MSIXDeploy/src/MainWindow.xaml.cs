@@ -255,6 +255,35 @@ namespace MSIXDeploy
             uc_packagelist.InstalledPackageDataGrid.Visibility = Radio_Installed.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
         }
 
+        /// <summary>
+        /// Writes the editor's file name and container name into the container under edit, saves
+        /// it and returns to the list; a file that cannot be written keeps the editor open.
+        /// </summary>
+        private void Button_SaveSharedPackageContainer_Click(object sender, RoutedEventArgs e)
+        {
+            SharedPackageContainerItem_UnderEdit.FullFilePath = uc_sharedPackageContainerEditor.Filename.Text;
+            SharedPackageContainerItem_UnderEdit.appSharedPackageContainer.Name = uc_sharedPackageContainerEditor.SPC_Name.Text;
+            try
+            {
+                SharedPackageContainerItem_UnderEdit.SaveFile();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Unable to save the shared package container file");
+                return;
+            }
+            Button_CancelSharedPackageContainer_Click(sender, e);
+            StartMajorRefresh_TabSharedContainers();
+        }
+
+        private void Button_CancelSharedPackageContainer_Click(object sender, RoutedEventArgs e)
+        {
+            SharedPackagedContainerEditorHolder.Visibility = Visibility.Collapsed;
+            TabSPCHeaderRowInEditView.Visibility = Visibility.Collapsed;
+            TabSPCHeaderRowInListView.Visibility = Visibility.Visible;
+            SharedPackageContainerHolder.Visibility = Visibility.Visible;
+        }
+
         private void Button_Refresh_Click(object sender, RoutedEventArgs e)
         {
             StartMajorRefresh_AllPackageTabs();

@@ -381,7 +381,7 @@ namespace MSIXDeploy.UserControls
             // ItemsSource is reassigned because the dependencies section may have just been
             // created. If nothing was picked and the section is still missing, the grid ends up
             // with no source.
-            Dependencies_BundleDG.ItemsSource = ItemUnderEdit.appInstaller.dependencies.BundleList;
+            Dependencies_BundleDG.ItemsSource = ItemUnderEdit.appInstaller.dependencies?.BundleList;
             // Refresh makes the grid show entries added to the list in place.
             Dependencies_BundleDG.Items.Refresh();
         }
@@ -424,7 +424,7 @@ namespace MSIXDeploy.UserControls
                     ItemUnderEdit.appInstaller.dependencies.PackageList.Add(package);
                 }
             }
-            Dependencies_PackageDG.ItemsSource = ItemUnderEdit.appInstaller.dependencies.PackageList;
+            Dependencies_PackageDG.ItemsSource = ItemUnderEdit.appInstaller.dependencies?.PackageList;
             Dependencies_PackageDG.Items.Refresh();
 
         }
@@ -488,7 +488,7 @@ namespace MSIXDeploy.UserControls
                     ItemUnderEdit.appInstaller.optionalPackages.BundleList.Add(bundle);
                 }
             }
-            Optionals_BundleDG.ItemsSource = ItemUnderEdit.appInstaller.optionalPackages.BundleList;
+            Optionals_BundleDG.ItemsSource = ItemUnderEdit.appInstaller.optionalPackages?.BundleList;
             Optionals_BundleDG.Items.Refresh();
         }
 
@@ -529,7 +529,7 @@ namespace MSIXDeploy.UserControls
                     ItemUnderEdit.appInstaller.optionalPackages.PackageList.Add(package);
                 }
             }
-            Optionals_PackageDG.ItemsSource = ItemUnderEdit.appInstaller.optionalPackages.PackageList;
+            Optionals_PackageDG.ItemsSource = ItemUnderEdit.appInstaller.optionalPackages?.PackageList;
             Optionals_PackageDG.Items.Refresh();
 
         }
@@ -591,7 +591,7 @@ namespace MSIXDeploy.UserControls
                 }
             }
 
-            Relateds_BundleDG.ItemsSource = ItemUnderEdit.appInstaller.relatedPackages.BundleList;
+            Relateds_BundleDG.ItemsSource = ItemUnderEdit.appInstaller.relatedPackages?.BundleList;
             Relateds_BundleDG.Items.Refresh();
 
         }
@@ -632,7 +632,7 @@ namespace MSIXDeploy.UserControls
                     ItemUnderEdit.appInstaller.relatedPackages.PackageList.Add(package);
                 }
             }
-            Relateds_PackageDG.ItemsSource = ItemUnderEdit.appInstaller.relatedPackages.PackageList;
+            Relateds_PackageDG.ItemsSource = ItemUnderEdit.appInstaller.relatedPackages?.PackageList;
             Relateds_PackageDG.Items.Refresh();
 
         }
@@ -665,21 +665,21 @@ namespace MSIXDeploy.UserControls
 
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            // Saveit returns early on invalid input or a cancelled dialog, and the editor still
-            // closes and the list refreshes afterwards.
-            Saveit();
+            // Saveit returns false on invalid input or a cancelled dialog, and the editor then
+            // stays open with the marked fields and the edits.
+            if (!Saveit()) return;
             MainWindow mainWindow = MainWindow.FindMainWindow(this);
             mainWindow.uc_appinstallerlist.AppInstallerFileDataGrid.Visibility = Visibility.Visible;
             mainWindow.uc_appinstallerlist.UcAppInstallerEditorImpl.Visibility = Visibility.Collapsed;
             mainWindow.MasterAppInstallerRefresh();
         }
 
-        private void Saveit()
+        private bool Saveit()
         {
             if(!UIValidation())
             {
                 MessageBox.Show("One or more items are invalid.", "AppInstaller file editor");
-                return;
+                return false;
             }
 
             // if there is no Filename
@@ -705,13 +705,13 @@ namespace MSIXDeploy.UserControls
                         catch
                         {
                             MessageBox.Show("Unable to overwrite file, file is in use.", "PririTro: Save Error", MessageBoxButton.OK);
-                            return;
+                            return false;
                         }
                     }
                 }
                 else
                 {   // user hit cancel
-                    return;
+                    return false;
                 }
             }
 
@@ -843,7 +843,7 @@ namespace MSIXDeploy.UserControls
 
             // save the file out
             xdoc.Save(ItemUnderEdit.FullFilePath);
-
+            return true;
         }
 
         /// <summary>

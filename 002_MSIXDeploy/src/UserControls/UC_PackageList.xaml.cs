@@ -147,7 +147,7 @@ namespace MSIXDeploy.UserControls
                 Set_MI_Enabled(InstalledMi_UninstallPkg);
             }
 
-            if (iItem.FoundMatchingUnc != null)
+            if (iItem.matchedUncPackage != null)
             {
                 Set_MI_Enabled(UncMi_JumpToUncP);
             }
@@ -423,8 +423,8 @@ namespace MSIXDeploy.UserControls
                     winMain.Radio_Unc.IsChecked = true;
 
                     var iItem = (DeployedPackageGenericItem)InstalledPackageDataGrid.Items[selectedindx];
-                    UncDataGrid.SelectedItem = iItem.FoundMatchingUnc;
-                    UncDataGrid.ScrollIntoView(iItem.FoundMatchingUnc);
+                    UncDataGrid.SelectedItem = iItem.matchedUncPackage;
+                    UncDataGrid.ScrollIntoView(iItem.matchedUncPackage);
                 }
                 catch
                 {
@@ -1202,7 +1202,7 @@ namespace MSIXDeploy.UserControls
                                         using (Stream stream = entry.Open())
                                         using (TextReader tr = new StreamReader(stream))
                                         {
-                                            if (tr.ReadToEnd().IndexOf(TextBox_SearchReports.Text, StringComparison.OrdinalIgnoreCase) > 0)
+                                            if (tr.ReadToEnd().IndexOf(TextBox_SearchReports.Text, StringComparison.OrdinalIgnoreCase) >= 0)
                                             {
                                                 item.MatchesReportSearch = true;
                                                 ItemCount++;

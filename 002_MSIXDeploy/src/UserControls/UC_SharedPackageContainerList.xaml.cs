@@ -130,6 +130,7 @@ namespace MSIXDeploy.UserControls
                     // Only the shared containers tab is reloaded after an install, while Edit
                     // refreshes all package tabs.
                     mainWindow.StartMajorRefresh_TabSharedContainers();
+                    Mouse.OverrideCursor = null;
                 }
             }
         }
@@ -201,6 +202,7 @@ namespace MSIXDeploy.UserControls
                     }
                     MainWindow mainWindow = MainWindow.FindMainWindow(this);
                     mainWindow.StartMajorRefresh_TabSharedContainers();
+                    Mouse.OverrideCursor = null;
                 }
             }
         }
@@ -225,6 +227,7 @@ namespace MSIXDeploy.UserControls
                     }
                     MainWindow mainWindow = MainWindow.FindMainWindow(this);
                     mainWindow.StartMajorRefresh_TabSharedContainers();
+                    Mouse.OverrideCursor = null;
                 }
             }
         }
@@ -271,11 +274,11 @@ namespace MSIXDeploy.UserControls
             // Uninstall is shown only while a row is selected.
             if (item != null)
             {
-                Set_MI_Enabled(this.SpgMi_Uninstall);
+                Set_MI_Enabled(this.SpgMi_Uninstall2);
             }
             else
             {
-                Set_MI_Disabled(this.SpgMi_Uninstall);
+                Set_MI_Disabled(this.SpgMi_Uninstall2);
             }
         }
 

@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Resources;
 using System.Windows.Media;
+using MSIXDeploy.Windows;
 
 namespace MSIXDeploy.UserControls
 {
@@ -729,7 +730,13 @@ namespace MSIXDeploy.UserControls
         }
         private void DeployedVHDxsMi_DisplayFiles_MouseClick(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show("Not implemented yet");
+            int selectedRow = this.DeployedVHDxsDataGrid.SelectedIndex;
+            if (selectedRow >= 0 && selectedRow < this.DeployedVHDxsDataGrid.Items.Count)
+            {
+                DeployedVHDxsPackageItem iItem = (DeployedVHDxsPackageItem)this.DeployedVHDxsDataGrid.Items[selectedRow];
+                // The access path may come back wrapped in quotes.
+                new DirectoryWindow(iItem.Manifest_Name, iItem.MountLocation.Trim('"')).Show();
+            }
         }
         private void DeployedVHDxsMi_DeDeploy_MouseClick(object sender, RoutedEventArgs e)
         {
