@@ -60,6 +60,9 @@ namespace ParsePsfDebugLog
                     case "R":
                         if (_filters.Filter_Registry) return Visibility.Collapsed;
                         break;
+                    case "x":
+                        if (_filters.Filter_PsfFtaCom) return Visibility.Collapsed;
+                        break;
                     case "r":
                         // runtime also has com, com is CoCreateInstance and CocGetClassObject
                         if (_filters.Filter_Runtime) return Visibility.Collapsed;

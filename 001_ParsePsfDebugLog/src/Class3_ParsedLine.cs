@@ -58,8 +58,8 @@ namespace ParsePsfDebugLog
                 // At most 6 fields, so the sixth holds the rest of the line, inner spaces
                 // included.
                 string[] splitInput = inputLine.Split(delimiters, 6, StringSplitOptions.RemoveEmptyEntries);
-                // Four or more fields are needed; shorter lines are marked invalid and keep an
-                // empty Detail.
+                // Four or more fields are needed; shorter lines are marked invalid and keep their
+                // text in Detail.
                 if (splitInput.Length > 3) // Its at least mostly formatted right
                 {
                     // FileLine
@@ -244,6 +244,7 @@ namespace ParsePsfDebugLog
                 else
                 {
                     IsInvalid = true;
+                    this.Detail = inputLine;
                 }
             }
             catch

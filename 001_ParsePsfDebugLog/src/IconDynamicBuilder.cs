@@ -23,8 +23,7 @@ public static class IconDynamicBuilder
             .Select(size => Rasterize(drawing, size))
             .ToList();
 
-        // The stream is disposed on return, so the frame must have finished decoding from it by
-        // then.
+        // The stream is disposed on return, so the frame is decoded from it at once (OnLoad).
         using (var ms = new MemoryStream())
         {
             // WriteIco leaves the stream open, so its position can be rewound here before
@@ -33,7 +32,7 @@ public static class IconDynamicBuilder
             ms.Position = 0;
 
             // Return as a Frame
-            return BitmapFrame.Create(ms);
+            return BitmapFrame.Create(ms, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
         }
     }
 

@@ -80,7 +80,9 @@ namespace ParsePsfDebugLog {
                         closeBracket = fields[3].IndexOf(']');
                         if ((closeBracket > 0) && closeBracket < fields[3].Length) {
                            try {
-                              mainInstance = Convert.ToInt32(fields[3].Substring(1, closeBracket - 1));
+                              // A module letter may lead the number, as in "[F2]".
+                              int start = Char.IsLetter(fields[3][1]) ? 2 : 1;
+                              mainInstance = Convert.ToInt32(fields[3].Substring(start, closeBracket - start));
                            } catch {
                            }
 

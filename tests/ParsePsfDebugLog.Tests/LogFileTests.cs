@@ -41,6 +41,7 @@ namespace ParsePsfDebugLog.Tests
             Assert.Equal(2, process.EventIncidents3List[1].Class3_ParsedLineList.Count);
 
             Assert.Equal(2, log.BadLines.Count);
+            Assert.Equal("bad line", log.BadLines[0].Detail);
             Assert.Contains("not a line number", log.BadLines[1].Detail);
             Assert.True(log.HasAny_BadLines);
             // E and F are met only after the first incident of process 100 (module l).
@@ -102,7 +103,7 @@ namespace ParsePsfDebugLog.Tests
         }
 
         [Fact]
-        public void LineEntry_SplitsInstanceAndSubInstance()
+        public void LineEntry_SplitsInstanceAfterOptionalModuleLetterAndSubInstance()
         {
             LineEntry joined = new LineEntry("12 0.5 [100] [3][7] hello  world");
             Assert.Equal((100, 3, 7, "hello  world"), (joined.PID, joined.Instance, joined.SubInstance, joined.Detail));
@@ -110,6 +111,9 @@ namespace ParsePsfDebugLog.Tests
             LineEntry spaced = new LineEntry("12 0.5 [100] [3] [7] hello");
             Assert.Equal((3, 7), (spaced.Instance, spaced.SubInstance));
             Assert.Equal("hello", spaced.Detail.Trim());
+
+            LineEntry lettered = new LineEntry("13 0.6 [100] [F2] [1] CreateFileW a.txt");
+            Assert.Equal((2, 1), (lettered.Instance, lettered.SubInstance));
 
             Assert.True(new LineEntry("12 0.5 [100]").IsInvalid);
         }
