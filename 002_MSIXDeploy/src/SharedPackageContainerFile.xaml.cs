@@ -583,7 +583,8 @@ namespace MSIXDeploy
             {
                 // -AllUsers makes this a machine-wide check, so a package staged for any user
                 // counts; VerifyIfPackageRegistered omits it and so checks only the current user.
-                string script = "Get-AppxPackage -AllUsers -Name '" + Manifest_Name.Replace("'", "''") + "'";
+                // Get-AppxPackage finds nothing without an error, so the script fails on its own then.
+                string script = "if (-not (Get-AppxPackage -AllUsers -Name '" + Manifest_Name.Replace("'", "''") + "')) { exit 1 }";
                 try
                 {
                     // The passed runspace is not used; the query runs through
@@ -628,7 +629,7 @@ namespace MSIXDeploy
                 {
                     // Without -AllUsers this answers only for the user running the tool, which is
                     // what registration means here.
-                    if (MainWindow.PsHelperOutsideContainer( "Get-AppxPackage -Name '" + Manifest_Name.Replace("'", "''") + "'", System.Environment.CurrentDirectory ))
+                    if (MainWindow.PsHelperOutsideContainer( "if (-not (Get-AppxPackage -Name '" + Manifest_Name.Replace("'", "''") + "')) { exit 1 }", System.Environment.CurrentDirectory ))
                     {
                         isregistered = true;
                         // As with staging, a failed check never clears IsRegistered; it only sets
@@ -670,8 +671,8 @@ namespace MSIXDeploy
         public ulong Size { get; set; }
 
         /// <summary>
-        /// Reads the file length at construction, so the path must name an existing file or
-        /// FileInfo.Length throws; the size is not refreshed later.
+        /// Reads the file length and date at construction, so the path must name an existing file or
+        /// FileInfo.Length throws; they are not refreshed later.
         /// </summary>
         public UncVHDxsPackageItem(string path, string relativepath)
         {
@@ -679,6 +680,7 @@ namespace MSIXDeploy
             this.PackageRelativePath = relativepath;
             System.IO.FileInfo curFile = new System.IO.FileInfo(path);
             Size = (ulong)curFile.Length;
+            LastWriteTimeUtc = curFile.LastWriteTimeUtc;
         }
 
         public string MountingError

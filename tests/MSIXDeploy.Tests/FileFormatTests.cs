@@ -46,7 +46,7 @@ namespace MSIXDeploy.Tests
         }
 
         [Fact]
-        public void AppInstaller_NewWithMainPackage_WritesOnlyWhatWasSet()
+        public void AppInstaller_NewWithMainPackage_WritesOnlyWhatWasSetAndNoEmptyAttribute()
         {
             AppInstaller.AppInstaller appInstaller = new AppInstaller.AppInstaller(null) { Uri = "https://host/new.appinstaller", Version = "1.0.0.0" };
             appInstaller.mainPackage = new AppInstaller.MainPackage(null) { Name = "Contoso.Tool", Publisher = "CN=Contoso", Version = "1.2.3.4", ProcessorArchitecture = "x86", Uri = "https://host/tool.msix" };
@@ -58,7 +58,7 @@ namespace MSIXDeploy.Tests
             Assert.Equal(ns + "AppInstaller", written.Name);
             Assert.Equal("x86", (string)written.Element(ns + "MainPackage").Attribute("ProcessorArchitecture"));
             XElement onLaunch = written.Element(ns + "UpdateSettings").Element(ns + "OnLaunch");
-            Assert.Equal("", (string)onLaunch.Attribute("HoursBetweenUpdateChecks"));
+            Assert.Null(onLaunch.Attribute("HoursBetweenUpdateChecks"));
             Assert.Null(onLaunch.Attribute("UpdateBlocksActivation"));
             Assert.Null(written.Element(ns + "Dependencies"));
             Assert.Null(written.Element(ns + "MainBundle"));

@@ -283,11 +283,11 @@ namespace MSIXDeploy.AppInstaller
         }
 
         /// <summary>
-        /// A null value writes no attribute.
+        /// A null or empty value writes no attribute.
         /// </summary>
         internal static void SetAttribute(XmlElement element, string name, string value)
         {
-            if (value != null) element.SetAttribute(name, value);
+            if (!string.IsNullOrEmpty(value)) element.SetAttribute(name, value);
         }
 
         internal static XmlElement AppendElement(XmlElement parent, string name)

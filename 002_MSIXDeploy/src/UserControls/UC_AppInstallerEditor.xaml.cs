@@ -401,10 +401,9 @@ namespace MSIXDeploy.UserControls
                     {
                         ItemUnderEdit.appInstaller.dependencies = new AppInstaller.Dependencies(null);
                     }
-                    // Package entries take their Name from the package family name, while bundle
-                    // entries use the manifest name.
+                    // Package entries, like bundle entries, take their Name from the manifest name.
                     AppInstaller.Package package = new Package(null);
-                    package.Name = uncPackageItem.PackageFamilyName;
+                    package.Name = uncPackageItem.Manifest_Name;
                     package.ProcessorArchitecture = uncPackageItem.Manifest_ProcessorArchitecture;
                     package.Publisher = uncPackageItem.Manifest_Publisher;
                     // if there is a sourceoverride, then we need to alter the text
@@ -509,7 +508,7 @@ namespace MSIXDeploy.UserControls
                         ItemUnderEdit.appInstaller.optionalPackages = new AppInstaller.OptionalPackages(null);
                     }
                     AppInstaller.Package package = new Package(null);
-                    package.Name = uncPackageItem.PackageFamilyName;
+                    package.Name = uncPackageItem.Manifest_Name;
                     package.ProcessorArchitecture = uncPackageItem.Manifest_ProcessorArchitecture;
                     package.Publisher = uncPackageItem.Manifest_Publisher;
                     // if there is a sourceoverride, then we need to alter the text
@@ -612,7 +611,7 @@ namespace MSIXDeploy.UserControls
                         ItemUnderEdit.appInstaller.relatedPackages = new AppInstaller.RelatedPackages(null);
                     }
                     AppInstaller.Package package = new Package(null);
-                    package.Name = uncPackageItem.PackageFamilyName;
+                    package.Name = uncPackageItem.Manifest_Name;
                     package.ProcessorArchitecture = uncPackageItem.Manifest_ProcessorArchitecture;
                     package.Publisher = uncPackageItem.Manifest_Publisher;
                     // if there is a sourceoverride, then we need to alter the text

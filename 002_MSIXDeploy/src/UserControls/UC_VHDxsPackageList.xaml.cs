@@ -361,7 +361,7 @@ namespace MSIXDeploy.UserControls
                 // For every package with this manifest name, this removes the package for each
                 // user SID that has it. The second block then removes it for all users.
                 string psString = "(Get-AppxPackage -AllUsers -Name '" + EscapeForPsSingleQuotes(iItem.MatchingMountedPackage.Manifest_Name) + "') | foreach { $_.PackageUserInformation } | foreach { $_.UserSecurityId.Sid } | foreach { Remove-AppxPackage -User $_ -Package '" + EscapeForPsSingleQuotes(iItem.MatchingMountedPackage.PackageFullName) + "'} ";
-                using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance())
+                using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
                 {
                     string psGood = ipmo.Process.StartInfo.FileName;
                     // A 32-bit process is redirected from System32 to SysWOW64. The Sysnative
@@ -393,7 +393,7 @@ namespace MSIXDeploy.UserControls
                 // Removal for all users. The flags are cleared when the call does not throw, even
                 // if PowerShell reported errors.
                 string psString = "Remove-AppxPackage -AllUsers -Package '" + EscapeForPsSingleQuotes(iItem.MatchingMountedPackage.PackageFullName) + "'";
-                using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance())
+                using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
                 {
                     string psGood = ipmo.Process.StartInfo.FileName;
                     // Same Sysnative redirect as in the per-user removal above.
@@ -438,7 +438,7 @@ namespace MSIXDeploy.UserControls
                     // instead of installing it from a bundle.
                     string psString1 = "Add-AppxPackage " + " -Path '" + EscapeForPsSingleQuotes(mManifestLocation) + "' " + " -DisableDevelopmentMode " + " -Register ";
 
-                    using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance())
+                    using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
                     {
                         string psGood = ipmo.Process.StartInfo.FileName;
                         // Same Sysnative redirect, so registration also runs in 64-bit PowerShell.
