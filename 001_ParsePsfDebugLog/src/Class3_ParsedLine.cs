@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 
@@ -77,7 +78,7 @@ namespace ParsePsfDebugLog
                     // Timestamp
                     try
                     {
-                        this.Timestamp = Convert.ToDouble(splitInput[1]);
+                        this.Timestamp = Convert.ToDouble(splitInput[1], CultureInfo.InvariantCulture);
                     }
                     catch
                     {
@@ -125,7 +126,7 @@ namespace ParsePsfDebugLog
                         // Module Instance
                         try
                         {
-                            if (splitInput[3].Length >= 3)
+                            if (splitInput[3].Length >= 3 || splitInput[3][0] != '[')
                             {
                                 if (splitInput[3][0] == '[')
                                 {
@@ -180,7 +181,7 @@ namespace ParsePsfDebugLog
                         //SubInstance Letter + Instance
                         try
                         {
-                            if (splitInput[4].Length >= 3)
+                            if (splitInput[4].Length >= 3 || splitInput[4][0] != '[')
                             {
                                 if (splitInput[4][0] == '[')
                                 {
@@ -212,9 +213,8 @@ namespace ParsePsfDebugLog
                         catch
                         {
                             IsInvalid = true;
-                            // Only Instance is reset here; a bad sub-instance leaves SubInstance
-                            // at -1 and the line invalid.
-                            this.Instance = 0;
+                            // A bad sub-instance is reset to 0, and the line is invalid.
+                            this.SubInstance = 0;
                             this.Detail = splitInput[4];
                             for (int i = 5; i < splitInput.Length; ++i)
                             {

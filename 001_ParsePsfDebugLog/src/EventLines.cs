@@ -168,9 +168,8 @@ namespace ParsePsfDebugLog
             }
             else
             {
-                // A null Detail on the first entry is replaced with an empty string, so later
-                // searches can call Contains on it. Entries added later through Add are not
-                // checked this way.
+                // A null Detail is replaced with an empty string, here and in Add, so later
+                // searches can call Contains on it.
                 entry.Detail = "";
                 Intercept = "";
             }
@@ -178,6 +177,8 @@ namespace ParsePsfDebugLog
         }
         internal void Add(LineEntry entry)
         {
+            if (entry.Detail == null)
+                entry.Detail = "";
             EventList.Add(entry);
         }
         /// <summary>

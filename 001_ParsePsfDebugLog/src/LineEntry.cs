@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ParsePsfDebugLog {
    /// <summary>
@@ -42,7 +43,7 @@ namespace ParsePsfDebugLog {
 
                // Grab the timestamp
                try {
-                  Timestamp = Convert.ToDouble(fields[1]);
+                  Timestamp = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                } catch {
                   Timestamp = 0;
                }
@@ -71,7 +72,7 @@ namespace ParsePsfDebugLog {
                try {
                   Instance = -1;
                   SubInstance = -1;
-                  if (fields[3].Length >= 3) {
+                  if (fields[3].Length >= 3 || fields[3][0] != '[') {
                      if (fields[3][0] == '[') {
                         int closeBracket;
                         int mainInstance = -1;
@@ -150,8 +151,9 @@ namespace ParsePsfDebugLog {
                   // text" yields Instance 3 and SubInstance 7.
                   if (fields[i][0] == '[') {
                      int instanceClosingBracket = fields[i].IndexOf(']');
-                     if (instanceClosingBracket > 0 && instanceClosingBracket < fields[i].Length) {
-                        SubInstance = Convert.ToInt32(fields[i].Substring(1, instanceClosingBracket - 1));
+                     // A bracket holding no number, such as "[Error]", stays in the detail.
+                     if (instanceClosingBracket > 0 && instanceClosingBracket < fields[i].Length && Int32.TryParse(fields[i].Substring(1, instanceClosingBracket - 1), out int subValue)) {
+                        SubInstance = subValue;
                         if (instanceClosingBracket != fields[i].Length - 1) {
                            fields[i] = fields[i].Substring(instanceClosingBracket + 1);
                         } else {

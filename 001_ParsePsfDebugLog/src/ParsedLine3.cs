@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 
@@ -70,7 +71,7 @@ namespace ParsePsfDebugLog
                     }
                     try
                     {
-                        Timestamp = Convert.ToDouble(split[1]);
+                        Timestamp = Convert.ToDouble(split[1], CultureInfo.InvariantCulture);
                     }
                     catch
                     {
@@ -113,9 +114,9 @@ namespace ParsePsfDebugLog
                     {
                         try
                         {
-                            // A field 1 or 2 characters long is skipped without an error: Instance
-                            // stays 0 and parsing goes on.
-                            if (split[3].Length >= 3)
+                            // A field 1 or 2 characters long without a bracket begins the detail
+                            // text, like any field without a bracket.
+                            if (split[3].Length >= 3 || split[3][0] != '[')
                             {
                                 if (split[3][0] == '[')
                                 {
@@ -168,7 +169,7 @@ namespace ParsePsfDebugLog
                     {
                         try
                         {
-                            if (split[4].Length >= 3)
+                            if (split[4].Length >= 3 || split[4][0] != '[')
                             {
                                 if (split[4][0] == '[')
                                 {
@@ -198,9 +199,8 @@ namespace ParsePsfDebugLog
                         catch
                         {
                             IsInvalid = true;
-                            // This catch resets Instance, not SubInstance, even though the failed
-                            // field was the sub-instance.
-                            Instance = 0;
+                            // The failed field was the sub-instance, so it is reset to 0.
+                            SubInstance = 0;
                             Detail = split[4];
                             for (int i = 5; i < split.Length; i++)
                             {

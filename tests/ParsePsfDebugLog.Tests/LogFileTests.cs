@@ -47,6 +47,9 @@ namespace ParsePsfDebugLog.Tests
             // E and F are met only after the first incident of process 100 (module l).
             Assert.True(log.HasAny_Launcher && log.HasAny_MfrFrf && log.HasAny_EnvVar && log.HasAny_Registry);
             Assert.False(log.HasAny_Com || log.HasAny_DynDll || log.HasAny_PsfFtaCom || log.HasAny_runtime);
+
+            EventClass3 older = new EventClass3(WriteLog(SampleLines), null, new Filters());
+            Assert.True(older.HasAny_MfrFrf && older.HasAny_EnvVar && older.HasAny_Registry);
         }
 
         [Fact]
@@ -100,6 +103,12 @@ namespace ParsePsfDebugLog.Tests
             Assert.Equal("NonPsf", plain.Module);
 
             Assert.True(new Class3_ParsedLine("7 0.3 100 [F1] text").IsInvalid);
+
+            // A short first word of the detail is kept, after the module or right after the PID.
+            Assert.Equal("ab rest", new Class3_ParsedLine("8 0.4 [100] [F2] ab rest").Detail);
+            Class3_ParsedLine afterPid = new Class3_ParsedLine("9 0.4 [100] ab [7] rest");
+            Assert.Equal(("ab [7] rest", -1L), (afterPid.Detail, afterPid.SubInstance));
+            Assert.Equal("ab rest", new ParsedLine3("8 0.4 [100] [F2] ab rest").Detail);
         }
 
         [Fact]
@@ -116,6 +125,9 @@ namespace ParsePsfDebugLog.Tests
             Assert.Equal((2, 1), (lettered.Instance, lettered.SubInstance));
 
             Assert.True(new LineEntry("12 0.5 [100]").IsInvalid);
+
+            Assert.Equal("[Error] text", new LineEntry("14 0.7 [100] [3] [Error] text").Detail);
+            Assert.Equal("ab rest", new LineEntry("15 0.8 [100] ab rest").Detail);
         }
     }
 }
