@@ -31,13 +31,13 @@ namespace MSIXDeploy
             try
             {
                 var HKCU = Microsoft.Win32.Registry.CurrentUser;
-                Microsoft.Win32.RegistryKey softkey = HKCU.OpenSubKey(@"Software");
+                using Microsoft.Win32.RegistryKey softkey = HKCU.OpenSubKey(@"Software");
                 // If the Software key fails to open, softkey is null and this throws. The outer
                 // catch then shows the message box.
-                Microsoft.Win32.RegistryKey regisKey = softkey.OpenSubKey(sLorroTia, false);
+                using Microsoft.Win32.RegistryKey regisKey = softkey.OpenSubKey(sLorroTia, false);
                 if (regisKey != null)
                 {
-                    Microsoft.Win32.RegistryKey prodKey = regisKey.OpenSubKey(sProduct, false);
+                    using Microsoft.Win32.RegistryKey prodKey = regisKey.OpenSubKey(sProduct, false);
                     if (prodKey != null)
                     {
                         // Each value is read in its own try block, so one bad value resets only
@@ -111,7 +111,7 @@ namespace MSIXDeploy
                 var HKCU = Microsoft.Win32.Registry.CurrentUser;
                 // The Software key is opened writable so that the vendor subkey can be created
                 // under it when missing.
-                Microsoft.Win32.RegistryKey softkey = HKCU.OpenSubKey(@"Software", true);
+                using Microsoft.Win32.RegistryKey softkey = HKCU.OpenSubKey(@"Software", true);
                 Microsoft.Win32.RegistryKey regisKey = softkey.OpenSubKey(sLorroTia, true);
                 if (regisKey == null)
                 { regisKey = softkey.CreateSubKey(sLorroTia, true); }
@@ -130,8 +130,10 @@ namespace MSIXDeploy
                         prodKey.SetValue(sReplacementUri, ReplacementUri);
                         prodKey.SetValue(sSkipSignatureChecks, SkipSignatureChecks.ToString());
                         prodKey.SetValue(sEnableCrashDumps, EnableDumpLogs.ToString());
+                        prodKey.Close();
 
                     }
+                    regisKey.Close();
                 }
             }
             catch

@@ -191,7 +191,7 @@ namespace MSIXDeploy
                 {
                     try
                     {
-                        if (subsubDir.Name.ToUpper().Equals("APPXMANIFEST.XML"))
+                        if (subsubDir.Name.ToUpperInvariant().Equals("APPXMANIFEST.XML"))
                         {
                             XmlDocument manifestDoc = new XmlDocument();
                             using (StreamReader manifestReader = new StreamReader(subsubDir.FullName))

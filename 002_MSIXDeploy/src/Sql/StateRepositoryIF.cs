@@ -76,8 +76,9 @@ namespace MSIXDeploy.Sql
         /// Builds a PackageSqlData for the package whose PackageFullName matches the argument
         /// exactly. If nothing matches, the result is returned anyway with DataValid left at its
         /// default and PackageID left at its default, and the later queries then filter on that
-        /// default ID. Exceptions from either database are swallowed here and only clear
-        /// AbleToopenDatabases, so a partly filled object can come back.
+        /// default ID. Exceptions from either database are swallowed here; they clear
+        /// AbleToopenDatabases and DataValid, so a partly filled object comes back marked not
+        /// valid.
         /// </summary>
         public PackageSqlData GetPackageData(string PackageFullFamilyName)
         {
@@ -168,9 +169,10 @@ namespace MSIXDeploy.Sql
             catch (Exception)
             {
                 // Any failure in the machine-repository reads ends the whole block at that point.
-                // Rows that were already read stay in packageSqlData, and the deployment query
-                // below still runs.
+                // Rows that were already read stay in packageSqlData, which is marked not valid,
+                // and the deployment query below still runs.
                 AbleToopenDatabases = false;
+                packageSqlData.DataValid = false;
             }
 
 
@@ -239,6 +241,7 @@ namespace MSIXDeploy.Sql
             catch (Exception)
             {
                 AbleToopenDatabases = false;
+                packageSqlData.DataValid = false;
             }
 
 
@@ -557,7 +560,7 @@ namespace MSIXDeploy.Sql
                                         packageExtensionSqlData.Category = reader.GetString(i);
                                         break;
                                     case "Activation":
-                                        packageExtensionSqlData.Activation = (UInt32)reader.GetInt32(i);
+                                        packageExtensionSqlData.Activation = (UInt32)reader.GetInt64(i);
                                         break;
                                     case "HostId":
                                         packageExtensionSqlData.HostId = reader.GetString(i);
@@ -575,7 +578,7 @@ namespace MSIXDeploy.Sql
                                         packageExtensionSqlData.StartPage = reader.GetString(i);
                                         break;
                                     case "Flags":
-                                        packageExtensionSqlData.Flags = (UInt32)reader.GetInt32(i);
+                                        packageExtensionSqlData.Flags = (UInt32)reader.GetInt64(i);
                                         break;
                                     case "Parameters":
                                         packageExtensionSqlData.Parameters = reader.GetString(i);
@@ -646,7 +649,7 @@ namespace MSIXDeploy.Sql
                                         // So a policy row whose ID is NULL is still added when
                                         // ValueNumber is set.
                                         IsValid = false;
-                                        packagePolicySqlData.ValueNumber = (UInt32)reader.GetInt32(i);
+                                        packagePolicySqlData.ValueNumber = (UInt32)reader.GetInt64(i);
                                         break;
                                     default:
                                         break;

@@ -335,6 +335,7 @@ namespace MSIXDeploy.UserControls
                     MainBundleUri.Text = "";
                     MainBundleName.Text = "";
                     MainBundleVersion.Text = "";
+                    MainBundlePublisher.Text = "";
                 }
             }
         }

@@ -236,13 +236,19 @@ namespace MSIXDeploy.UserControls
                     // escape. For example, \\share\app's.appinstaller becomes
                     // '\\share\app''s.appinstaller'. A null path becomes ''.
                     string psCommand = @"Add-AppXPackage -AppInstallerFile -Path '" + (rText ?? string.Empty).Replace("'", "''") + "'";
-                    MainWindow.PsHelperOutsideContainer(psCommand, Environment.CurrentDirectory);
+                    if (!MainWindow.PsHelperOutsideContainer(psCommand, Environment.CurrentDirectory))
+                    {
+                        MessageBox.Show("Add-AppXPackage did not succeed for " + rText, "Error installing AppInstaller file");
+                    }
 
                     MainWindow mw = MainWindow.FindMainWindow(this);
                     // The refresh runs only after the command returns without throwing.
                     mw.MasterAppInstallerRefresh();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Error installing AppInstaller file");
+                }
                 Mouse.OverrideCursor = null;
             }
         }

@@ -266,16 +266,16 @@ namespace MSIXDeploy.UserControls
 
             Mouse.OverrideCursor = Cursors.Wait;
 
-            foreach (var X in UncDataGrid.SelectedCells)
+            foreach (var X in UncDataGrid.SelectedItems)
             {
                 try
                 {
-                    var pItem = (UncPackageItem)X.Item;
+                    var pItem = (UncPackageItem)X;
                     pItem.InstallUncPackageItem();
                 }
                 catch (Exception F)
                 {
-                    MessageBox.Show(F.Message, "Error deploying package " + ((UncPackageItem)X.Item).PackageFamilyName);
+                    MessageBox.Show(F.Message, "Error deploying package " + ((UncPackageItem)X).PackageFamilyName);
                 }
             }
 
@@ -291,18 +291,16 @@ namespace MSIXDeploy.UserControls
 
             Mouse.OverrideCursor = Cursors.Wait;
 
-            Mouse.OverrideCursor = null;
-
-            foreach (var X in UncDataGrid.SelectedCells)
+            foreach (var X in UncDataGrid.SelectedItems)
             {
                 try
                 {
-                    var pItem = (UncPackageItem)X.Item;
+                    var pItem = (UncPackageItem)X;
                     pItem.UnInstallUncPackageItem();
                 }
                 catch (Exception F)
                 {
-                    MessageBox.Show(F.Message, "Error uninstalling package " + ((UncPackageItem)X.Item).PackageFamilyName);
+                    MessageBox.Show(F.Message, "Error uninstalling package " + ((UncPackageItem)X).PackageFamilyName);
                 }
             }
 
@@ -403,9 +401,9 @@ namespace MSIXDeploy.UserControls
                     winMain.UpdateInstalledListInBackground();
 
                 }
-                catch
+                catch (Exception F)
                 {
-
+                    MessageBox.Show(F.Message, "Error uninstalling package");
                 }
                 Mouse.OverrideCursor = null;
             }
@@ -1145,37 +1143,42 @@ namespace MSIXDeploy.UserControls
         {
             string optUnpack = (sender as Button).DataContext as string;
 
-            using (ZipArchive archive = ZipFile.Open(optUnpack, ZipArchiveMode.Read))
+            // A package file that cannot be opened, corrupt or locked, shows no report.
+            try
             {
-                foreach (ZipArchiveEntry entry in archive.Entries)
+                using (ZipArchive archive = ZipFile.Open(optUnpack, ZipArchiveMode.Read))
                 {
-                    try
+                    foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        if (entry.Name.EndsWith("AnalysisReport.xml", StringComparison.OrdinalIgnoreCase))
+                        try
                         {
-                            try
+                            if (entry.Name.EndsWith("AnalysisReport.xml", StringComparison.OrdinalIgnoreCase))
                             {
-                                string tempPath = Path.GetTempFileName() + ".xml";
-                                using (Stream stream = entry.Open())
+                                try
                                 {
-                                    using (FileStream fileStream = new FileStream(tempPath, FileMode.Create))
+                                    string tempPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+                                    using (Stream stream = entry.Open())
                                     {
-                                        stream.CopyTo(fileStream);
+                                        using (FileStream fileStream = new FileStream(tempPath, FileMode.Create))
+                                        {
+                                            stream.CopyTo(fileStream);
+                                        }
                                     }
+                                    var info = new ProcessStartInfo(@tempPath)
+                                    {
+                                        UseShellExecute = true,
+                                        Verb = "Open"
+                                    };
+                                    System.Diagnostics.Process.Start(info);
                                 }
-                                var info = new ProcessStartInfo(@tempPath)
-                                {
-                                    UseShellExecute = true,
-                                    Verb = "Open"
-                                };
-                                System.Diagnostics.Process.Start(info);
+                                catch { }
                             }
-                            catch { }
                         }
+                        catch { }
                     }
-                    catch { }
                 }
             }
+            catch { }
         }
 
         private void Button_SearchReports_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -1189,33 +1192,38 @@ namespace MSIXDeploy.UserControls
 
                 if (File.Exists(item.PackageFilePath))
                 {
-                    using (ZipArchive archive = ZipFile.Open(item.PackageFilePath, ZipArchiveMode.Read))
+                    // A package file that cannot be opened, corrupt or locked, is skipped.
+                    try
                     {
-                        foreach (ZipArchiveEntry entry in archive.Entries)
+                        using (ZipArchive archive = ZipFile.Open(item.PackageFilePath, ZipArchiveMode.Read))
                         {
-                            try
+                            foreach (ZipArchiveEntry entry in archive.Entries)
                             {
-                                if (entry.Name.EndsWith("AnalysisReport.xml", StringComparison.OrdinalIgnoreCase))
+                                try
                                 {
-                                    try
+                                    if (entry.Name.EndsWith("AnalysisReport.xml", StringComparison.OrdinalIgnoreCase))
                                     {
-                                        using (Stream stream = entry.Open())
-                                        using (TextReader tr = new StreamReader(stream))
+                                        try
                                         {
-                                            if (tr.ReadToEnd().IndexOf(TextBox_SearchReports.Text, StringComparison.OrdinalIgnoreCase) >= 0)
+                                            using (Stream stream = entry.Open())
+                                            using (TextReader tr = new StreamReader(stream))
                                             {
-                                                item.MatchesReportSearch = true;
-                                                ItemCount++;
+                                                if (tr.ReadToEnd().IndexOf(TextBox_SearchReports.Text, StringComparison.OrdinalIgnoreCase) >= 0)
+                                                {
+                                                    item.MatchesReportSearch = true;
+                                                    ItemCount++;
+                                                }
                                             }
                                         }
+                                        catch { }
+                                        break;
                                     }
-                                    catch { }
-                                    break;
                                 }
+                                catch { }
                             }
-                            catch { }
                         }
                     }
+                    catch { }
                 }
             }
             if (ItemCount > 0)

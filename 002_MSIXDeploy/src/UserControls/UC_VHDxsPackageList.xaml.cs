@@ -114,10 +114,10 @@ namespace MSIXDeploy.UserControls
         }
         private void UncVHDxsMi_DeDeploy_MouseClick(object sender, RoutedEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Wait;
             int selectedRow = this.UncVHDxsDataGrid.SelectedIndex;
             if (selectedRow >= 0 && selectedRow < this.UncVHDxsDataGrid.Items.Count)
             {
+                Mouse.OverrideCursor = Cursors.Wait;
                 try
                 {
                     UncVHDxsPackageItem iItem = (UncVHDxsPackageItem)this.UncVHDxsDataGrid.Items[selectedRow];
@@ -573,7 +573,7 @@ namespace MSIXDeploy.UserControls
             DeployedVHDxsPackageItem dvItem = null;
             try
             {
-                Runspace myRs = RunspaceFactory.CreateRunspace(MainWindow.FindMainWindow(this).MsixDeployRunspaceConfig);
+                using Runspace myRs = RunspaceFactory.CreateRunspace(MainWindow.FindMainWindow(this).MsixDeployRunspaceConfig);
                 myRs.Open();
                 // Get the disk
                 Pipeline myPL = myRs.CreatePipeline();
