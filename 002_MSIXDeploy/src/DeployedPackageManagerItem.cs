@@ -310,7 +310,8 @@ namespace MSIXDeploy
             string fullname = package.Id.FullName;
             // Single quotes are doubled so the full name stays one single-quoted PowerShell string
             // literal, for example a'b becomes 'a''b'.
-            MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + fullname.Replace("'", "''") + "'", Environment.CurrentDirectory);
+            if (!MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + fullname.Replace("'", "''") + "'", Environment.CurrentDirectory))
+                throw new InvalidOperationException("Remove-AppXPackage did not succeed for " + fullname);
         }
 
     }

@@ -186,7 +186,8 @@ namespace MSIXDeploy
             string fullname = appxPackage.PackageFullName;
             // Embedded single quotes are doubled so the name cannot end the quoted PowerShell
             // argument early.
-            MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + fullname.Replace("'", "''") + "'", Environment.CurrentDirectory);
+            if (!MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + fullname.Replace("'", "''") + "'", Environment.CurrentDirectory))
+                throw new InvalidOperationException("Remove-AppXPackage did not succeed for " + fullname);
         }
     }
 }

@@ -198,7 +198,8 @@ namespace MSIXDeploy
         public void InstallUncBundleItem()
         {
             // Single quotes are doubled so the path stays one PowerShell literal string.
-            MainWindow.PsHelperOutsideContainer("Add-AppXPackage -Path '" + this.BundleFilePath.Replace("'", "''") + "'", Environment.CurrentDirectory);
+            if (!MainWindow.PsHelperOutsideContainer("Add-AppXPackage -Path '" + this.BundleFilePath.Replace("'", "''") + "'", Environment.CurrentDirectory))
+                throw new InvalidOperationException("Add-AppXPackage did not succeed for " + this.BundleFilePath);
         }
 
         /// <summary>
@@ -208,7 +209,8 @@ namespace MSIXDeploy
         public void UnInstallUncBundleItem()
         {
             var pn = this.MatchingDeployedPackageItem.PackageFullName;
-            MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + pn.Replace("'", "''") + "'", Environment.CurrentDirectory);
+            if (!MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + pn.Replace("'", "''") + "'", Environment.CurrentDirectory))
+                throw new InvalidOperationException("Remove-AppXPackage did not succeed for " + pn);
         }
 
         /// <summary>

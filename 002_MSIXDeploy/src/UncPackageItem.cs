@@ -118,7 +118,8 @@ namespace MSIXDeploy
         public void InstallUncPackageItem()
         {
             // Single quotes are doubled so the path stays one PowerShell literal string.
-            MainWindow.PsHelperOutsideContainer("Add-AppXPackage -Path '" + PackageFilePath.Replace("'", "''") + "'", Environment.CurrentDirectory);
+            if (!MainWindow.PsHelperOutsideContainer("Add-AppXPackage -Path '" + PackageFilePath.Replace("'", "''") + "'", Environment.CurrentDirectory))
+                throw new InvalidOperationException("Add-AppXPackage did not succeed for " + PackageFilePath);
         }
 
         /// <summary>
@@ -127,7 +128,8 @@ namespace MSIXDeploy
         public void UnInstallUncPackageItem()
         {
             string fullName = MatchingDeployedPackageItem.PackageFullName;
-            MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + fullName.Replace("'", "''") + "'", Environment.CurrentDirectory);
+            if (!MainWindow.PsHelperOutsideContainer("Remove-AppXPackage -Package '" + fullName.Replace("'", "''") + "'", Environment.CurrentDirectory))
+                throw new InvalidOperationException("Remove-AppXPackage did not succeed for " + fullName);
         }
     }
 }
