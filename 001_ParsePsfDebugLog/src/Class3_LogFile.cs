@@ -33,15 +33,13 @@ namespace ParsePsfDebugLog
             long progress = 0;
             long SnapAt = 0;
             long SnapDiff = 2000;
-            FileInfo fileInfo = new FileInfo(filePath);
-            long length = fileInfo.Length;
+            long length = new FileInfo(filePath).Length;
             // Files over 20000 bytes report progress about every 1% of their length; smaller ones
             // report every 2000 characters.
             if (length > 20000)
             {
                 SnapDiff = length / 100;
             }
-            fileInfo = null;
 
             TotalLineCount = 0;
             foreach (string inputLine in File.ReadLines(filePath))
@@ -63,13 +61,13 @@ namespace ParsePsfDebugLog
                             }
                             else
                             {
-                                Class3_Process Class3_Process = FindClass3_ProcessByPID(ParsedLine.PID);
-                                if (Class3_Process == null)
+                                Class3_Process process = FindClass3_ProcessByPID(ParsedLine.PID);
+                                if (process == null)
                                 {
-                                    Class3_Process = new Class3_Process(ParsedLine.PID, filters);
-                                    Class3_ProcessList.Add(Class3_Process);
+                                    process = new Class3_Process(ParsedLine.PID, filters);
+                                    Class3_ProcessList.Add(process);
                                 }
-                                Class3_Process.AddClass3_ParsedLine(ParsedLine);
+                                process.AddClass3_ParsedLine(ParsedLine);
                                 switch(ParsedLine.Module)
                                 {
                                     case "l":
@@ -110,10 +108,9 @@ namespace ParsePsfDebugLog
                         SnapAt += inputLine.Length;
                         if (SnapAt >= SnapDiff)
                         {
-                            // Integer division happens before the conversion to double. For
-                            // example progress 5000 and length 20000 gives 25.
-                            double percentDone = (progress * 100) / length;
-                            worker.ReportProgress((int)(percentDone));
+                            // Integer division, so the percent is truncated. For example
+                            // progress 5000 and length 20000 gives 25.
+                            worker.ReportProgress((int)(progress * 100 / length));
                             long inSnapDiff = progress / SnapDiff;
                             // Keeps the remainder past the last whole step, so the next report
                             // falls due at the next multiple of SnapDiff.
@@ -134,26 +131,26 @@ namespace ParsePsfDebugLog
         
         public void ClearHighlights()
         {
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                Class3_Process.ClearHighlights();
+                process.ClearHighlights();
             }
         }
         public int GetLineCount()
         {
             int Count = 0;
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                Count += Class3_Process.GetLineCount();
+                Count += process.GetLineCount();
             }
             return Count;
         }
         public int GetSearchCount()
         {
             int Count = 0;
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                Count += Class3_Process.GetSearchCount();
+                Count += process.GetSearchCount();
             }
             return Count;
         }
@@ -166,9 +163,9 @@ namespace ParsePsfDebugLog
             int on = 0;
             int frequency = 25; // Update progress every 5 or 10... or 25? 5 to 50 are barely human distinquishable.
             int lineCount = 0;
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                lineCount += Class3_Process.GetLineCount();
+                lineCount += process.GetLineCount();
             }
             if(lineCount > 1000)
             {
@@ -176,9 +173,9 @@ namespace ParsePsfDebugLog
                 frequency = lineCount / 50; // % complete steps of 2%
             }
 
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                Class3_Process.SearchFor3(searchString, worker, ref on, frequency);
+                process.SearchFor3(searchString, worker, ref on, frequency);
             }
         }
 
@@ -187,9 +184,9 @@ namespace ParsePsfDebugLog
             _filters = filters;
             if(Class3_ProcessList != null)
             {
-                foreach (Class3_Process Class3_Process in Class3_ProcessList)
+                foreach (Class3_Process process in Class3_ProcessList)
                 {
-                    Class3_Process.UpdateFilters(filters);
+                    process.UpdateFilters(filters);
                 }
             }
         }
@@ -200,11 +197,11 @@ namespace ParsePsfDebugLog
         /// </summary>
         private Class3_Process FindClass3_ProcessByPID(long processId)
         {
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                if (Class3_Process.ProcessId == processId)
+                if (process.ProcessId == processId)
                 {
-                    return Class3_Process;
+                    return process;
                 }
             }
             return null;

@@ -95,10 +95,9 @@ namespace ParsePsfDebugLog
                     {
                         if ((on % frequency) == 0)
                         {
-                            // on*100 is divided as integers before the cast, so the percentage is
-                            // truncated. With 37 of 200 done, it reports 18.
-                            double d = (double)(on * 100 / total);
-                            worker.ReportProgress((int)d);
+                            // on*100 is divided as integers, so the percentage is truncated.
+                            // With 37 of 200 done, it reports 18.
+                            worker.ReportProgress(on * 100 / total);
                         }
                     }
                     on++;

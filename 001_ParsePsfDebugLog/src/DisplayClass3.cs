@@ -44,18 +44,18 @@ namespace ParsePsfDebugLog
         /// </summary>
         internal Class3_Process FindMatchingProcess(Class3_Process entry)
         {
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                if (entry.ProcessId == Class3_Process.ProcessId) return Class3_Process;
+                if (entry.ProcessId == process.ProcessId) return process;
             }
             return null;
         }
 
         internal void ClearSearch3()
         {
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                Class3_Process.ClearHighlights();
+                process.ClearHighlights();
             }
             ShowingSearchAt = 0;
             RememberedSearch = "";
@@ -73,9 +73,9 @@ namespace ParsePsfDebugLog
             int on = 0;
             int frequency = 25; // Update progress every 5 or 10... or 25? 5 to 50 are barely human distinquishable.
             int lineCount = 0;
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                lineCount += Class3_Process.GetLineCount();
+                lineCount += process.GetLineCount();
             }
             if (lineCount > 1000)
             {
@@ -84,9 +84,9 @@ namespace ParsePsfDebugLog
                 frequency = lineCount / 50; // % complete steps of 2%
             }
 
-            foreach (Class3_Process Class3_Process in Class3_ProcessList)
+            foreach (Class3_Process process in Class3_ProcessList)
             {
-                Class3_Process.SearchFor3(searchString, worker, ref on, frequency);
+                process.SearchFor3(searchString, worker, ref on, frequency);
             }
         }
     }

@@ -37,11 +37,9 @@ namespace ParsePsfDebugLog
             // Line lengths are counted in characters and without line breaks, so progress falls
             // short of the byte size.
             long BytesPerProgressbar = 2000;
-            FileInfo fileinfo = new(filePath);
-            long totalBytes = fileinfo.Length;
+            long totalBytes = new FileInfo(filePath).Length;
             if (totalBytes > 20000)
                 BytesPerProgressbar = totalBytes / 100;
-            fileinfo = null;
 
             TotalLineCount = 0;
 
@@ -106,7 +104,7 @@ namespace ParsePsfDebugLog
                         lastReadBytes += line.Length;
                         if (lastReadBytes >= BytesPerProgressbar)
                         {
-                            double percentage = (double)(totalReadBytes * 100.0 / totalBytes);
+                            double percentage = totalReadBytes * 100.0 / totalBytes;
                             worker.ReportProgress((int)(percentage));
                             long multiple = totalReadBytes / BytesPerProgressbar;
                             // The remainder is carried into the next step, so reports stay near

@@ -136,8 +136,7 @@ namespace ParsePsfDebugLog
         {
             get
             {
-                string pid = PID.ToString();
-                return pid;
+                return PID.ToString();
             }
         }
 

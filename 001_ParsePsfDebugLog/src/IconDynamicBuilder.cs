@@ -18,7 +18,7 @@ public static class IconDynamicBuilder
         if (drawing == null) throw new ArgumentNullException("drawing");
         if (sizes == null || sizes.Length == 0) throw new ArgumentException("At least one size must be specified.", "sizes");
 
-        // 1. Rasterize for each size
+        // Rasterize for each size
         var bitmaps = sizes
             .Select(size => Rasterize(drawing, size))
             .ToList();
@@ -92,7 +92,7 @@ public static class IconDynamicBuilder
 
             // Write PNG data for each image
             var pngs = new byte[images.Count][];
-            var sizesList = new int[images.Count];
+            var offsets = new int[images.Count];
             for (int i = 0; i < images.Count; i++)
             {
                 using (var pngStream = new MemoryStream())
@@ -105,9 +105,9 @@ public static class IconDynamicBuilder
             }
             for (int i = 0; i < images.Count; i++)
             {
-                // The absolute offset of this PNG within the stream; despite the array's name, it
-                // is stored as the entry's image offset.
-                sizesList[i] = (int)stream.Position;
+                // The absolute offset of this PNG within the stream, stored as the entry's image
+                // offset.
+                offsets[i] = (int)stream.Position;
                 bw.Write(pngs[i]);
             }
 
@@ -128,7 +128,7 @@ public static class IconDynamicBuilder
                 // Size in bytes of the PNG, followed by its offset, filling the two 4-byte fields
                 // reserved earlier.
                 bw.Write(pngs[i].Length);
-                bw.Write(sizesList[i]);
+                bw.Write(offsets[i]);
             }
         }
     }

@@ -16,7 +16,7 @@ namespace ParsePsfDebugLog
         {
             get
             {
-                return (_EventLines.GetSearchBackground);
+                return _EventLines.GetSearchBackground;
             }
         }
 
@@ -25,7 +25,7 @@ namespace ParsePsfDebugLog
         {
             get
             {
-                return (_EventLines.HighlightForSearch.ToString());
+                return _EventLines.HighlightForSearch.ToString();
             }
         }
 
