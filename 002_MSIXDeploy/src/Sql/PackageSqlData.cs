@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace MSIXDeploy.Sql
 {
 	/// <summary>
-	/// Holds the sqlite database entries created from the Package.db
-	/// in the SQLite file objectmodel.pri.sqlite
+	/// Holds the sqlite database entries read from the Package tables
+	/// of the state repository StateRepository-Machine.srd
 	/// </summary>
 	public class PackageSqlData
 	{
@@ -36,10 +36,8 @@ namespace MSIXDeploy.Sql
 		{
 			get
 			{
-				var architecture = Package_Architecture;
-
 				// Only 0, 9 and 11 get names; any other code is shown as its raw number.
-				return architecture switch
+				return Package_Architecture switch
 				{
 					0 => "x86",
 					9 => "X64",
@@ -52,10 +50,8 @@ namespace MSIXDeploy.Sql
 		{
 			get
 			{
-				var pkgType = Package_PackageType;
-
 				// Unnamed types and codes outside the list show as the raw number.
-				return pkgType switch
+				return Package_PackageType switch
 				{
 					1 => "1 (Package)",
 					2 => "2",
@@ -141,16 +137,12 @@ namespace MSIXDeploy.Sql
 		/// </summary>
 		private string ConvertToOSVersion(ulong version)
 		{
-			string osVersion = "";
-
 			uint major = (uint)((version & 0xFFFF000000000000L) >> 48);
 			uint minor = (uint)((version & 0x0000FFFF00000000L) >> 32);
 			uint build = (uint)((version & 0x00000000FFFF0000L) >> 16);
 			uint revision = (uint)((version & 0x000000000000FFFFL));
 
-			osVersion = major.ToString() + "." + minor.ToString() + "." + build.ToString() + "." + revision.ToString();
-
-			return osVersion;
+			return major.ToString() + "." + minor.ToString() + "." + build.ToString() + "." + revision.ToString();
 		}
 
 

@@ -80,7 +80,7 @@ namespace MSIXDeploy.Sql
         /// AbleToopenDatabases and DataValid, so a partly filled object comes back marked not
         /// valid.
         /// </summary>
-        public PackageSqlData GetPackageData(string PackageFullFamilyName)
+        public PackageSqlData GetPackageData(string packageFullName)
         {
 
             PackageSqlData packageSqlData = new PackageSqlData();
@@ -97,7 +97,7 @@ namespace MSIXDeploy.Sql
                     connectionMachine.Open();
 
                     //Package
-                    Read_Package_Table(packageSqlData, connectionMachine, PackageFullFamilyName);
+                    Read_Package_Table(packageSqlData, connectionMachine, packageFullName);
 
                     //Properties
                     Read_PackageProperty_Table(packageSqlData, connectionMachine, packageSqlData.PackageID);
@@ -199,10 +199,7 @@ namespace MSIXDeploy.Sql
                     {
                         while (readerPackageSourceUri.Read())
                         {
-                            // The loop bound 2 matches the two columns selected above. Adding a
-                            // column to strColumnsDeployment without changing this bound means the
-                            // new column is never read.
-                            for (int i = 0; i < 2; i++)
+                            for (int i = 0; i < readerPackageSourceUri.FieldCount; i++)
                             {
                                 string name = readerPackageSourceUri.GetName(i);
                                 switch (name)
@@ -275,14 +272,14 @@ namespace MSIXDeploy.Sql
         /// read. Any other column that is NULL or not an integer is left at its default through an
         /// empty catch.
         /// </summary>
-        private void Read_Package_Table(PackageSqlData packageSqlData, SqliteConnection connectionMachine, string PackageFullFamilyName)
+        private void Read_Package_Table(PackageSqlData packageSqlData, SqliteConnection connectionMachine, string packageFullName)
         {
             SqliteCommand cmdEsent = connectionMachine.CreateCommand();
             string strColumns = "_PackageID," + "PackageFamily,Architecture,PackageType,IsInbox,Flags,Flags2,Capabilities,SignatureOrigin,PackageOrigin,Enterprise,OSMinVersion,OSMaxVersionTested,SourceBundle";
             cmdEsent.CommandText = "SELECT " + strColumns
                               + " FROM Package " 
                               + "   WHERE PackageFullName = $pfn ";
-            cmdEsent.Parameters.AddWithValue("$pfn", PackageFullFamilyName);
+            cmdEsent.Parameters.AddWithValue("$pfn", packageFullName);
 
 
 
@@ -446,16 +443,15 @@ namespace MSIXDeploy.Sql
 
                     // The name is set only when at least one row matched. With no match,
                     // PackageFullName stays at its default even though the caller passed a name.
-                    packageSqlData.PackageFullName = PackageFullFamilyName;
+                    packageSqlData.PackageFullName = packageFullName;
                 }
 
             }
         }
 
         /// <summary>
-        /// Lists the names of the package's properties. The loop bound 2 matches the two selected
-        /// columns. There is no outer try, so a query error here goes up to GetPackageData's
-        /// handler and stops the reads that follow.
+        /// Lists the names of the package's properties. There is no outer try, so a query error
+        /// here goes up to GetPackageData's handler and stops the reads that follow.
         /// </summary>
         private void Read_PackageProperty_Table(PackageSqlData packageSqlData, SqliteConnection connectionMachine, UInt32 PackageID)
         {
@@ -473,12 +469,11 @@ namespace MSIXDeploy.Sql
                 {
                     PackagePropertySqlData packagePropertySqlData = new PackagePropertySqlData();
 
-                    // Despite its name, this is set to true when a read fails, and a row is kept
-                    // only while it stays false. So a row with a NULL or non-text Name, or an
-                    // unreadable ID, is dropped.
-                    bool isValid = false;
+                    // Set when a read fails, and a row is kept only while it stays false. So a
+                    // row with a NULL or non-text Name, or an unreadable ID, is dropped.
+                    bool isInvalid = false;
 
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < reader.FieldCount; i++)
                     {
                         string name = reader.GetName(i);
                         switch (name)
@@ -490,7 +485,7 @@ namespace MSIXDeploy.Sql
                                 }
                                 catch
                                 {
-                                    isValid = true;
+                                    isInvalid = true;
                                 }
                                 break;
                             case "Name":
@@ -500,7 +495,7 @@ namespace MSIXDeploy.Sql
                                 }
                                 catch
                                 {
-                                    isValid = true;
+                                    isInvalid = true;
                                 }
                                 break;
                             default:
@@ -508,7 +503,7 @@ namespace MSIXDeploy.Sql
                         }
                     }
 
-                    if (!isValid)
+                    if (!isInvalid)
                     {
                         packageSqlData.PackageSqlPropertyList.Add(packagePropertySqlData);
                     }
@@ -541,7 +536,7 @@ namespace MSIXDeploy.Sql
                         // Three states are possible. Null means no ID has been seen, and false
                         // means an ID was read. A row is kept only when this is false, so rows
                         // whose _PackageExtensionID is NULL are dropped.
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
 
                         PackageExtensionSqlData packageExtensionSqlData = new PackageExtensionSqlData();
@@ -553,7 +548,7 @@ namespace MSIXDeploy.Sql
                                 switch (name)
                                 {
                                     case "_PackageExtensionID":
-                                        IsValid = false;
+                                        isInvalid = false;
                                         packageExtensionSqlData.PackageExtensionID = (UInt32)reader.GetInt32(i);
                                         break;
                                     case "Category":
@@ -590,7 +585,7 @@ namespace MSIXDeploy.Sql
                                         break;
                                 }
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.PackageExtensionSqlList.Add(packageExtensionSqlData);
                         }
@@ -623,7 +618,7 @@ namespace MSIXDeploy.Sql
                 {
                     while (reader.Read())
                     {
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
 
                         PackagePolicySqlData packagePolicySqlData = new PackagePolicySqlData();
@@ -635,7 +630,7 @@ namespace MSIXDeploy.Sql
                                 switch (name)
                                 {
                                     case "_PackagePolicyID":
-                                        IsValid = false;
+                                        isInvalid = false;
                                         packagePolicySqlData._PackagePolicyID = (uint)reader.GetInt32(i);
                                         break;
                                     case "Name":
@@ -648,14 +643,14 @@ namespace MSIXDeploy.Sql
                                         // A row is kept if it has either an ID or a numeric value.
                                         // So a policy row whose ID is NULL is still added when
                                         // ValueNumber is set.
-                                        IsValid = false;
+                                        isInvalid = false;
                                         packagePolicySqlData.ValueNumber = (UInt32)reader.GetInt64(i);
                                         break;
                                     default:
                                         break;
                                 }
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.PackagePolicySqlList.Add(packagePolicySqlData);
                         }
@@ -689,7 +684,7 @@ namespace MSIXDeploy.Sql
                     {
                         
                         ApplicationSqlData applicationSqlData = new ApplicationSqlData();
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
@@ -701,7 +696,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_ApplicationID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationSqlData._ApplicationID = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "PackageRelativeApplicationId":
@@ -743,7 +738,7 @@ namespace MSIXDeploy.Sql
                         // Only applications with a non-NULL _ApplicationID are kept.
                         // GetPackageData depends on this, because it uses that ID to query the
                         // extensions.
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.ApplicationSqlList.Add(applicationSqlData);
                         }
@@ -778,7 +773,7 @@ namespace MSIXDeploy.Sql
                     while (reader.Read())
                     {
                         ApplicationExtensionSqlData applicationExtensionSqlData = new ApplicationExtensionSqlData();
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
@@ -790,7 +785,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_ApplicationExtensionID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationExtensionSqlData._ApplicationExtensionID = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "Application":
@@ -826,11 +821,11 @@ namespace MSIXDeploy.Sql
                                             // set is still added, and its _ApplicationExtensionID
                                             // then stays at its default when the per-category
                                             // tables are queried.
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationExtensionSqlData.Flags = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "Subsystem":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationExtensionSqlData.Subsystem = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "Parameters":
@@ -849,7 +844,7 @@ namespace MSIXDeploy.Sql
                             }
 
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.ApplicationExtensionSqlList.Add(applicationExtensionSqlData);
                         }
@@ -885,7 +880,7 @@ namespace MSIXDeploy.Sql
                     {
                         ApplicationExtAppExecutionAliasSqlData applicationExtAppExecutionAliasSqlData = new ApplicationExtAppExecutionAliasSqlData();
                         applicationExtAppExecutionAliasSqlData.Application = _ApplicationID;
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
@@ -897,7 +892,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_AppExecutionAliasID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationExtAppExecutionAliasSqlData._AppExecutionAliasID = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "Alias":
@@ -919,7 +914,7 @@ namespace MSIXDeploy.Sql
                             }
 
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.ApplicationExtAppExecutionAliasSqlList.Add(applicationExtAppExecutionAliasSqlData);
                         }
@@ -955,7 +950,7 @@ namespace MSIXDeploy.Sql
                     {
                         ApplicationExtServiceSqlData applicationExtServiceSqlData = new ApplicationExtServiceSqlData();
                         applicationExtServiceSqlData.Application = _ApplicationID;
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
@@ -967,7 +962,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_AppServiceID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationExtServiceSqlData._AppServiceID = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "Name":
@@ -986,7 +981,7 @@ namespace MSIXDeploy.Sql
                             }
 
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.ApplicationExtServiceSqlList.Add(applicationExtServiceSqlData);
                         }
@@ -1022,7 +1017,7 @@ namespace MSIXDeploy.Sql
                     {
                         ApplicationExtFileTypeAssociationSqlData applicationExtFileTypeAssociationSqlData = new ApplicationExtFileTypeAssociationSqlData();
                         applicationExtFileTypeAssociationSqlData.Application = _ApplicationID;
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
@@ -1034,7 +1029,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_FileTypeAssociationID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationExtFileTypeAssociationSqlData._FileTypeAssociationID = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "FileType":
@@ -1059,7 +1054,7 @@ namespace MSIXDeploy.Sql
                             }
 
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.ApplicationExtFileTypeAssociationSqlList.Add(applicationExtFileTypeAssociationSqlData);
                         }
@@ -1095,7 +1090,7 @@ namespace MSIXDeploy.Sql
                     {
                         ApplicationExtProtocolSqlData applicationExtProtocolSqlData = new ApplicationExtProtocolSqlData();
                         applicationExtProtocolSqlData.Application = _ApplicationID;
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
@@ -1107,7 +1102,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_ProtocolID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             applicationExtProtocolSqlData._ProtocolID = (UInt32)reader.GetInt32(i);
                                             break;
                                         case "ProtocolName":
@@ -1132,7 +1127,7 @@ namespace MSIXDeploy.Sql
                             }
 
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             packageSqlData.ApplicationExtProtocolSqlList.Add(applicationExtProtocolSqlData);
                         }
@@ -1156,20 +1151,20 @@ namespace MSIXDeploy.Sql
             spcSqlDataList.Clear();
 
 
-            SqliteCommand cmdSpcId = connectionMachine.CreateCommand();
+            SqliteCommand cmdSpc = connectionMachine.CreateCommand();
             string strColumns = "_SharedPackageContainerID, Id, Name, User";
-            cmdSpcId.CommandText = "SELECT " + strColumns +
+            cmdSpc.CommandText = "SELECT " + strColumns +
                                 "   FROM SharedPackageContainer ";
             try
             {
-                using (var readerSpc = cmdSpcId.ExecuteReader())
+                using (var readerSpc = cmdSpc.ExecuteReader())
                 {
                     while (readerSpc.Read())
                     {
                         SpcSqlData spcSqlData = new SpcSqlData();
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
-                        // A column that fails to read sets IsValid to true permanently. Because
+                        // A column that fails to read sets isInvalid to true. Because
                         // later ID reads in the same row only set it to false when they come after
                         // the failure, whether a partly bad row is kept depends on the column
                         // order.
@@ -1183,7 +1178,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_SharedPackageContainerID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             spcSqlData._SharedPackageContainerID = readerSpc.GetInt32(i);
                                             break;
                                         case "Id":
@@ -1204,12 +1199,12 @@ namespace MSIXDeploy.Sql
                             {
                                 // This marks the row to be dropped. The failure does not stop the
                                 // loop, so the remaining columns of the row are still read.
-                                IsValid = true;
+                                isInvalid = true;
                             }
 
 
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             spcSqlDataList.Add(spcSqlData);
                         }
@@ -1225,18 +1220,18 @@ namespace MSIXDeploy.Sql
 
             // SELECT * is used here, so columns are matched by name through the switch. Extra
             // columns fall to the default case and are ignored.
-            SqliteCommand cmdSpc = connectionMachine.CreateCommand();
-            string strColumnsSpc = "*";
-            cmdSpc.CommandText = "SELECT " + strColumnsSpc +
+            SqliteCommand cmdSpcPf = connectionMachine.CreateCommand();
+            string strColumnsSpcPf = "*";
+            cmdSpcPf.CommandText = "SELECT " + strColumnsSpcPf +
                                 "   FROM SharedPackageContainerPackageFamily ";
             try
             {
-                using (var readerSpcPf = cmdSpc.ExecuteReader())
+                using (var readerSpcPf = cmdSpcPf.ExecuteReader())
                 {
                     while (readerSpcPf.Read())
                     {
                         SpcPackageSqlData spcPackageSqlData = new SpcPackageSqlData();
-                        bool? IsValid = null;
+                        bool? isInvalid = null;
 
                         for (int i = 0; i < readerSpcPf.FieldCount; i++)
                         {
@@ -1248,7 +1243,7 @@ namespace MSIXDeploy.Sql
                                     switch (name)
                                     {
                                         case "_SharedPackageContainerPackageFamilyID":
-                                            IsValid = false;
+                                            isInvalid = false;
                                             spcPackageSqlData._SharedPackageContainerPackageFamilyID = readerSpcPf.GetInt32(i);
                                             break;
                                         case "SharedPackageContainer":
@@ -1267,21 +1262,21 @@ namespace MSIXDeploy.Sql
                             }
                             catch
                             {
-                                IsValid = true;
+                                isInvalid = true;
                             }
 
 
                         }
-                        if (IsValid == false)
+                        if (isInvalid == false)
                         {
                             // This is a linear search for each family row, so the cost grows as
                             // containers times families. A family whose container ID matches no
                             // loaded container is silently discarded.
-                            foreach (var spc1 in spcSqlDataList)
+                            foreach (var spc in spcSqlDataList)
                             {
-                                if (spc1._SharedPackageContainerID == spcPackageSqlData.SharedPackageContainer)
+                                if (spc._SharedPackageContainerID == spcPackageSqlData.SharedPackageContainer)
                                 {
-                                    spc1.SpcPackageSqlDataList.Add(spcPackageSqlData);
+                                    spc.SpcPackageSqlDataList.Add(spcPackageSqlData);
                                 }
                             }
 
