@@ -425,11 +425,11 @@ namespace MSIXDeploy
             {
                 if (AccessPaths != null)
                 {
-                    foreach ( string deQuotePath in AccessPaths )
+                    foreach ( string accessPath in AccessPaths )
                     {
                         // Access paths may come back wrapped in quotes, which DirectoryInfo would
                         // treat as part of the name, so quotes are stripped first.
-                        DirectoryInfo di = new DirectoryInfo(DeQuote(deQuotePath));
+                        DirectoryInfo di = new DirectoryInfo(DeQuote(accessPath));
                         if (di != null)
                         {
                             // find the manifest file 
@@ -501,9 +501,9 @@ namespace MSIXDeploy
             try
             {
                 Pipeline executionPipeline = myRs.CreatePipeline();
-                Command getDisks = new Command("Get-Volume");
-                getDisks.Parameters.Add("Partition", partitionResult);
-                executionPipeline.Commands.Add(getDisks);
+                Command getVolume = new Command("Get-Volume");
+                getVolume.Parameters.Add("Partition", partitionResult);
+                executionPipeline.Commands.Add(getVolume);
                 Collection<PSObject> results = executionPipeline.Invoke();
                 if (executionPipeline.HadErrors)
                 {
@@ -511,15 +511,15 @@ namespace MSIXDeploy
                     // item and then dropped, so errors leave the volume fields unchanged.
                     while (executionPipeline.Error.EndOfPipeline is false)
                     {
-                        string deploymentError = "";
+                        string errorText = "";
                         PSObject o = executionPipeline.Error.Read() as PSObject;
                         if (o != null)
                         {
-                            if (deploymentError.Length > 0)
+                            if (errorText.Length > 0)
                             {
-                                deploymentError = deploymentError + "\n";
+                                errorText = errorText + "\n";
                             }
-                            deploymentError += o.ToString();
+                            errorText += o.ToString();
                         }
                     }
                 }
@@ -605,10 +605,9 @@ namespace MSIXDeploy
                 }
                 catch (Exception ex)
                 {
-                    string ps_Exception = ex.Message;
                     // The script text is appended to the error so the exact query can be rerun by
                     // hand.
-                    this.StashedStagedError = "PsCheck: Exception " + ps_Exception + $"\r\n           script=\"{script}\"";
+                    this.StashedStagedError = "PsCheck: Exception " + ex.Message + $"\r\n           script=\"{script}\"";
                 }
             }
             else
@@ -644,8 +643,7 @@ namespace MSIXDeploy
                 }
                 catch (Exception ex)
                 {
-                    string ps_Exception = ex.Message;
-                    this.StashedRegisteredError = "PsCheck: Exception " + ps_Exception;
+                    this.StashedRegisteredError = "PsCheck: Exception " + ex.Message;
                 }
             }
             else

@@ -170,7 +170,7 @@ namespace MSIXDeploy
             // is created.
             using (ZipArchive zipArchive = ZipFile.Open(this.BundleFilePath, ZipArchiveMode.Read))
             {
-                ulong tmpcntr = 0;
+                ulong uncompressedTotal = 0;
                 // Counts every zip entry, including the manifest and other non-package files, and
                 // stays -1 only when the archive is never opened.
                 IngredientCount = zipArchive.Entries.Count;
@@ -180,7 +180,7 @@ namespace MSIXDeploy
                     {
                         // Entries that throw are skipped, so the total can be smaller than the
                         // real uncompressed size.
-                        tmpcntr = tmpcntr + (ulong)zae.Length;
+                        uncompressedTotal = uncompressedTotal + (ulong)zae.Length;
                         // Matched on the end of the entry name, without regard to case.
                         if (zae.Name.ToLower().EndsWith("appxbundlemanifest.xml") == true)
                         {
@@ -191,7 +191,7 @@ namespace MSIXDeploy
                     {
                     }
                 }
-                this.UnCompressedSize = tmpcntr;
+                this.UnCompressedSize = uncompressedTotal;
             }
         }
 
@@ -223,14 +223,14 @@ namespace MSIXDeploy
             {
                 using (Stream stream = zae.Open())
                 {
-                    XmlDocument xml_appinstaller = new XmlDocument();
+                    XmlDocument bundleManifest = new XmlDocument();
                     // No resolver means external DTDs and entities are not fetched while loading.
-                    xml_appinstaller.XmlResolver = null;
-                    xml_appinstaller.Load(stream);
+                    bundleManifest.XmlResolver = null;
+                    bundleManifest.Load(stream);
 
                     // Every Identity element is read, so if there are several, the last one's
                     // values win.
-                    foreach (System.Xml.XmlNode xnode in xml_appinstaller.GetElementsByTagName("Identity"))
+                    foreach (System.Xml.XmlNode xnode in bundleManifest.GetElementsByTagName("Identity"))
                     {
                         foreach (System.Xml.XmlAttribute xatt in xnode.Attributes)
                         {
@@ -249,7 +249,7 @@ namespace MSIXDeploy
                         }
                     }
                     //now we need to get each sub element later when we want to process package contents.
-                    foreach (System.Xml.XmlNode xnode_pkg in xml_appinstaller.GetElementsByTagName("Package"))
+                    foreach (System.Xml.XmlNode xnode_pkg in bundleManifest.GetElementsByTagName("Package"))
                     {
                         BundlePackageItem bundlePackage = new BundlePackageItem();
 

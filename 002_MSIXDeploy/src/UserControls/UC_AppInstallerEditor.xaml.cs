@@ -42,7 +42,6 @@ namespace MSIXDeploy.UserControls
         {
             // The control is reused for every file, so every checkbox is reset before loading.
             // Each change of IsChecked can fire the enablement handlers.
-            MainWindow mainWindow = MainWindow.FindMainWindow(this);
             CB_Force.IsChecked = false;
             CB_OnLaunch.IsChecked = false;
             CB_Background.IsChecked = false;

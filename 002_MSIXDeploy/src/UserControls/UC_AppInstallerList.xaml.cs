@@ -108,20 +108,20 @@ namespace MSIXDeploy.UserControls
             {
                 if (this.AppInstallerFileDataGrid.Items.Count == 0) { return; }
 
-                DataGrid item = sender as DataGrid;
+                DataGrid dataGrid = sender as DataGrid;
 
-                if (item.SelectedCells.Count > 0)
+                if (dataGrid.SelectedCells.Count > 0)
                 {
                     // The as cast yields null for another item type, and the update below then
                     // hides Edit and Install.
-                    UncAppInstallerItem uItem = item.SelectedCells[0].Item as UncAppInstallerItem;
+                    UncAppInstallerItem uItem = dataGrid.SelectedCells[0].Item as UncAppInstallerItem;
 
-                    item.SelectedItem = uItem;
+                    dataGrid.SelectedItem = uItem;
 
                     AppInstallerFile_UpdateContextMenuItems(uItem);
 
                     // Opens the menu at the pointer rather than at the grid's default placement.
-                    ContextMenuService.SetPlacement(item, PlacementMode.MousePoint);
+                    ContextMenuService.SetPlacement(dataGrid, PlacementMode.MousePoint);
                 }
             }
             catch { }
@@ -230,15 +230,15 @@ namespace MSIXDeploy.UserControls
                 Mouse.OverrideCursor = Cursors.Wait;
                 try
                 {
-                    UncAppInstallerItem uText = (UncAppInstallerItem)this.AppInstallerFileDataGrid.Items[cIndex];
-                    string rText = uText.FullFilePath;
+                    UncAppInstallerItem aiItem = (UncAppInstallerItem)this.AppInstallerFileDataGrid.Items[cIndex];
+                    string filePath = aiItem.FullFilePath;
                     // Inside a PowerShell single-quoted string, a doubled quote is the only
                     // escape. For example, \\share\app's.appinstaller becomes
                     // '\\share\app''s.appinstaller'. A null path becomes ''.
-                    string psCommand = @"Add-AppXPackage -AppInstallerFile -Path '" + (rText ?? string.Empty).Replace("'", "''") + "'";
+                    string psCommand = @"Add-AppXPackage -AppInstallerFile -Path '" + (filePath ?? string.Empty).Replace("'", "''") + "'";
                     if (!MainWindow.PsHelperOutsideContainer(psCommand, Environment.CurrentDirectory))
                     {
-                        MessageBox.Show("Add-AppXPackage did not succeed for " + rText, "Error installing AppInstaller file");
+                        MessageBox.Show("Add-AppXPackage did not succeed for " + filePath, "Error installing AppInstaller file");
                     }
 
                     MainWindow mw = MainWindow.FindMainWindow(this);

@@ -80,19 +80,19 @@ namespace MSIXDeploy.UserControls
         {
             try
             {
-                DataGrid item = sender as DataGrid;
+                DataGrid dataGrid = sender as DataGrid;
 
-                if (item.SelectedCells.Count > 0)
+                if (dataGrid.SelectedCells.Count > 0)
                 {
-                    UncBundleItem uItem = item.SelectedCells[0].Item as UncBundleItem;
+                    UncBundleItem uItem = dataGrid.SelectedCells[0].Item as UncBundleItem;
 
                     // Selecting the row keeps SelectedIndex, which Install and Uninstall read, in
                     // step with the clicked cell.
-                    item.SelectedItem = uItem;
+                    dataGrid.SelectedItem = uItem;
 
                     UncBundles_UpdateContextMenuItems(uItem);
 
-                    ContextMenuService.SetPlacement(item, PlacementMode.MousePoint);
+                    ContextMenuService.SetPlacement(dataGrid, PlacementMode.MousePoint);
                 }
             }
             catch { }
@@ -128,9 +128,9 @@ namespace MSIXDeploy.UserControls
                 Mouse.OverrideCursor = Cursors.Wait;
                 try
                 {
-                    UncBundleItem uText = (UncBundleItem)this.UncBundleDataGrid.Items[cIndex];
+                    UncBundleItem bItem = (UncBundleItem)this.UncBundleDataGrid.Items[cIndex];
                     // On failure the message is shown and the refresh is skipped.
-                    uText.InstallUncBundleItem();
+                    bItem.InstallUncBundleItem();
 
                     MainWindow mw = MainWindow.FindMainWindow(this);
                     // All package tabs are refreshed because installing a bundle changes the
@@ -157,9 +157,9 @@ namespace MSIXDeploy.UserControls
                 Mouse.OverrideCursor = Cursors.Wait;
                 try
                 {
-                    UncBundleItem uText = (UncBundleItem)this.UncBundleDataGrid.Items[cIndex];
+                    UncBundleItem bItem = (UncBundleItem)this.UncBundleDataGrid.Items[cIndex];
                     // On failure the message is shown and the refresh is skipped.
-                    uText.UnInstallUncBundleItem();
+                    bItem.UnInstallUncBundleItem();
 
                     MainWindow mw = MainWindow.FindMainWindow(this);
                     mw.StartMajorRefresh_AllPackageTabs();

@@ -33,9 +33,9 @@ namespace MSIXDeploy.UserControls
             {
                 if (UncDataGrid.SelectedCells.Count > 0)
                 {
-                    foreach (var X in UncDataGrid.SelectedCells)
+                    foreach (var cell in UncDataGrid.SelectedCells)
                     {
-                        var pItem = (UncPackageItem)X.Item;
+                        var pItem = (UncPackageItem)cell.Item;
                         UncPkgs_UpdateContextMenuItems(pItem);
                     }
                 }
@@ -49,8 +49,8 @@ namespace MSIXDeploy.UserControls
             {
                 if (InstalledPackageDataGrid.SelectedCells.Count > 0)
                 {
-                    var X = InstalledPackageDataGrid.SelectedCells[0];
-                    var iItem = (DeployedPackageGenericItem)X.Item;
+                    var cell = InstalledPackageDataGrid.SelectedCells[0];
+                    var iItem = (DeployedPackageGenericItem)cell.Item;
                     InstalledPackageDataGrid.SelectedItem = iItem;
                     InstalledPkgs_UpdateContextMenuItems(iItem);
                 }
@@ -266,16 +266,16 @@ namespace MSIXDeploy.UserControls
 
             Mouse.OverrideCursor = Cursors.Wait;
 
-            foreach (var X in UncDataGrid.SelectedItems)
+            foreach (var item in UncDataGrid.SelectedItems)
             {
                 try
                 {
-                    var pItem = (UncPackageItem)X;
+                    var pItem = (UncPackageItem)item;
                     pItem.InstallUncPackageItem();
                 }
-                catch (Exception F)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(F.Message, "Error deploying package " + ((UncPackageItem)X).PackageFamilyName);
+                    MessageBox.Show(ex.Message, "Error deploying package " + ((UncPackageItem)item).PackageFamilyName);
                 }
             }
 
@@ -291,16 +291,16 @@ namespace MSIXDeploy.UserControls
 
             Mouse.OverrideCursor = Cursors.Wait;
 
-            foreach (var X in UncDataGrid.SelectedItems)
+            foreach (var item in UncDataGrid.SelectedItems)
             {
                 try
                 {
-                    var pItem = (UncPackageItem)X;
+                    var pItem = (UncPackageItem)item;
                     pItem.UnInstallUncPackageItem();
                 }
-                catch (Exception F)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(F.Message, "Error uninstalling package " + ((UncPackageItem)X).PackageFamilyName);
+                    MessageBox.Show(ex.Message, "Error uninstalling package " + ((UncPackageItem)item).PackageFamilyName);
                 }
             }
 
@@ -401,9 +401,9 @@ namespace MSIXDeploy.UserControls
                     winMain.UpdateInstalledListInBackground();
 
                 }
-                catch (Exception F)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(F.Message, "Error uninstalling package");
+                    MessageBox.Show(ex.Message, "Error uninstalling package");
                 }
                 Mouse.OverrideCursor = null;
             }
@@ -603,8 +603,7 @@ namespace MSIXDeploy.UserControls
                 try
                 {
                     var iItem = (DeployedPackageGenericItem)InstalledPackageDataGrid.Items[selectedindx];
-                    string folder = iItem.InstallLocation;
-                    ShowMetadata(iItem.InstallLocation, folder);
+                    ShowMetadata(iItem.InstallLocation, iItem.InstallLocation);
                 }
                 catch
                 {
@@ -770,14 +769,14 @@ namespace MSIXDeploy.UserControls
 
                     if (AppId != null && iItem.RelativeJsonPath != null)
                     {
-                        string sourceDir = iItem.InstallLocation + "\\" + iItem.RelativeJsonPath;
+                        string jsonPath = iItem.InstallLocation + "\\" + iItem.RelativeJsonPath;
                         string prefix = "Invoke-CommandInDesktopPackage" +
                                                 " -PackageFamilyName " + iItem.PackageFamilyName +
                                                 " -AppId " + AppId +
                                                 " -Command \\\"C:\\\\Windows\\\\System32\\\\notepad.exe\\\"";
 
-                        string folder = sourceDir.Substring(0, sourceDir.LastIndexOf("\\"));
-                        MainWindow.PsHelperOutsideContainer(prefix + " -Args '\\\"" + sourceDir + "\\\"'", folder);
+                        string folder = jsonPath.Substring(0, jsonPath.LastIndexOf("\\"));
+                        MainWindow.PsHelperOutsideContainer(prefix + " -Args '\\\"" + jsonPath + "\\\"'", folder);
                     }
                 }
                 catch
@@ -912,8 +911,7 @@ namespace MSIXDeploy.UserControls
                 try
                 {
                     var iItem = (DeployedPackageGenericItem)InstalledPackageDataGrid.Items[selectedindx];
-                    string folder = iItem.InstallLocation;
-                    ShowMetadata_InPkg(iItem.PackageFamilyName, iItem.InstallLocation, folder);
+                    ShowMetadata_InPkg(iItem.PackageFamilyName, iItem.InstallLocation, iItem.InstallLocation);
                 }
                 catch
                 {
@@ -995,24 +993,24 @@ namespace MSIXDeploy.UserControls
                 Assembly currAssm = Assembly.GetExecutingAssembly();
                 var CurrLoc = currAssm.Location.Substring(0, currAssm.Location.LastIndexOf("\\") + 1);
 
-                string FileRedirectionFixupInCurr64 = CurrLoc + "psfd\\" + FixupName + "64.dll";
-                FileInfo f1 = new FileInfo(FileRedirectionFixupInCurr64);
+                string fixupInCurr64 = CurrLoc + "psfd\\" + FixupName + "64.dll";
+                FileInfo f1 = new FileInfo(fixupInCurr64);
                 FileInfo f2i64 = new FileInfo(iItem.InstallLocation + "\\" + FixupName + "64.dll");
                 FileInfo f2u64 = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Packages\\" + iItem.PackageFamilyName + "\\LocalCache\\Local\\Microsoft\\WritablePackageRoot\\" + FixupName + "64.dll");
 
                 if (f1.Exists && !f2i64.Exists && !f2u64.Exists)
                 {
-                    InjectFileIntoPackage(FileRedirectionFixupInCurr64, iItem.InstallLocation, iItem.PackageFamilyName, AppId, iItem.InstallLocation);
+                    InjectFileIntoPackage(fixupInCurr64, iItem.InstallLocation, iItem.PackageFamilyName, AppId, iItem.InstallLocation);
                 }
 
-                string FileRedirectionFixupInCurr32 = CurrLoc + "psfd\\" + FixupName + "32.dll";
-                FileInfo f3 = new FileInfo(FileRedirectionFixupInCurr32);
+                string fixupInCurr32 = CurrLoc + "psfd\\" + FixupName + "32.dll";
+                FileInfo f3 = new FileInfo(fixupInCurr32);
                 FileInfo f2i32 = new FileInfo(iItem.InstallLocation + "\\" + FixupName + "32.dll");
                 FileInfo f2u32 = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Packages\\" + iItem.PackageFamilyName + "\\LocalCache\\Local\\Microsoft\\WritablePackageRoot\\" + FixupName + "32.dll");
 
                 if (f3.Exists && !f2i32.Exists && !f2u32.Exists)
                 {
-                    InjectFileIntoPackage(FileRedirectionFixupInCurr32, iItem.InstallLocation, iItem.PackageFamilyName, AppId, iItem.InstallLocation);
+                    InjectFileIntoPackage(fixupInCurr32, iItem.InstallLocation, iItem.PackageFamilyName, AppId, iItem.InstallLocation);
                 }
 
             }
@@ -1141,12 +1139,12 @@ namespace MSIXDeploy.UserControls
         // Opens the analysis report stored inside the package file
         private void AppReportButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            string optUnpack = (sender as Button).DataContext as string;
+            string packageFilePath = (sender as Button).DataContext as string;
 
             // A package file that cannot be opened, corrupt or locked, shows no report.
             try
             {
-                using (ZipArchive archive = ZipFile.Open(optUnpack, ZipArchiveMode.Read))
+                using (ZipArchive archive = ZipFile.Open(packageFilePath, ZipArchiveMode.Read))
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
@@ -1185,7 +1183,7 @@ namespace MSIXDeploy.UserControls
         {
             Mouse.OverrideCursor = Cursors.Wait;
             Button_SearchReports.IsEnabled = false;
-            var ItemCount = 0;
+            var matchCount = 0;
             foreach (UncPackageItem item in UncDataGrid.ItemsSource)
             {
                 item.MatchesReportSearch = false;
@@ -1211,7 +1209,7 @@ namespace MSIXDeploy.UserControls
                                                 if (tr.ReadToEnd().IndexOf(TextBox_SearchReports.Text, StringComparison.OrdinalIgnoreCase) >= 0)
                                                 {
                                                     item.MatchesReportSearch = true;
-                                                    ItemCount++;
+                                                    matchCount++;
                                                 }
                                             }
                                         }
@@ -1226,9 +1224,9 @@ namespace MSIXDeploy.UserControls
                     catch { }
                 }
             }
-            if (ItemCount > 0)
+            if (matchCount > 0)
             {
-                TextBlock_SearchCount.Text = " " + ItemCount.ToString() + " found ";
+                TextBlock_SearchCount.Text = " " + matchCount.ToString() + " found ";
                 TextBlock_SearchCount.Visibility = Visibility.Visible;
             }
             else

@@ -41,12 +41,12 @@ namespace MSIXDeploy.UserControls
 
         private void Button_AddFamily_Click(object sender, RoutedEventArgs e)
         {
-            PickUncPackages selection = new(UncPackageItemList, false);
+            PickUncPackages pickPackages = new(UncPackageItemList, false);
             // ShowDialog blocks until the picker closes, and its selection is then read however
             // the dialog was closed.
-            selection.ShowDialog();
+            pickPackages.ShowDialog();
 
-            foreach (var item in selection.UncDataGrid.SelectedItems)
+            foreach (var item in pickPackages.UncDataGrid.SelectedItems)
             {
                 if (item.GetType() == typeof(UncPackageItem))
                 {
@@ -99,7 +99,6 @@ namespace MSIXDeploy.UserControls
             int index = this.SPC_Packages.SelectedIndex;
             if (index >= 0 && index < this.SPC_Packages.Items.Count)
             {
-                SharedPackageContainer.PackageFamily item = ItemUnderEdit.appSharedPackageContainer.PackageFamilyList[index];
                 ItemUnderEdit.appSharedPackageContainer.PackageFamilyList.RemoveAt(index);
                 SPC_Packages.Items.Refresh();
             }

@@ -150,10 +150,10 @@ namespace MSIXDeploy.UserControls
                 // \\srv\share\App.vhdx gives "C:\Apps\App.vhdx", with the quotes kept in
                 // AccessPaths. The quotes are trimmed off again when the value goes into the
                 // script.
-                string driveLetter = "\"C:\\Apps\\" + iItem.PackageFilePath.Substring(iItem.PackageFilePath.LastIndexOf("\\") + 1) + "\"";
+                string accessPath = "\"C:\\Apps\\" + iItem.PackageFilePath.Substring(iItem.PackageFilePath.LastIndexOf("\\") + 1) + "\"";
                 // The image is attached read-only with no drive letter. The folder access path is
                 // added only to partitions that carry a volume.
-                string pString = "Mount-DiskImage -ImagePath \"" + EscapeForPsDoubleQuotes(iItem.PackageFilePath) + "\" -PassThru -NoDriveLetter -Access ReadOnly | Get-Disk | Get-Partition | where { ($_ | Get-Volume) -ne $Null } | Add-PartitionAccessPath -AccessPath \"" + EscapeForPsDoubleQuotes(driveLetter.Trim('"')) + "\"";
+                string pString = "Mount-DiskImage -ImagePath \"" + EscapeForPsDoubleQuotes(iItem.PackageFilePath) + "\" -PassThru -NoDriveLetter -Access ReadOnly | Get-Disk | Get-Partition | where { ($_ | Get-Volume) -ne $Null } | Add-PartitionAccessPath -AccessPath \"" + EscapeForPsDoubleQuotes(accessPath.Trim('"')) + "\"";
                 DirectoryInfo rdi = new DirectoryInfo("C:\\Apps");
                 // C:\Apps must exist before the per-image folder can be created inside it.
                 if (rdi == null || !rdi.Exists)
@@ -193,7 +193,7 @@ namespace MSIXDeploy.UserControls
                             // De-deploy from either list depends on that link.
                             DeployedVHDxsPackageItem dvItem = new DeployedVHDxsPackageItem() { MatchingUncItem = iItem, IsRegistered = false };
                             iItem.MatchingMountedPackage = dvItem;
-                            dvItem.AccessPaths = new string[] { driveLetter };
+                            dvItem.AccessPaths = new string[] { accessPath };
                             dvItem.GetInternalDetailsFromManifest();
                             // "Unknown" is the manifest name that means no manifest was read. Only
                             // a real name counts as mounted.
@@ -299,8 +299,8 @@ namespace MSIXDeploy.UserControls
                 // false and sets no error.
                 if (iItem.MatchingMountedPackage != null && iItem.MatchingMountedPackage.AppXManifestFile != null)
                 {
-                    string pFullName = iItem.MatchingMountedPackage.AppXManifestFile;
-                    Uri packageUri = new Uri(pFullName.Substring(0, pFullName.LastIndexOf("\\")).Replace("\\\\?\\", "file:///"));
+                    string manifestFile = iItem.MatchingMountedPackage.AppXManifestFile;
+                    Uri packageUri = new Uri(manifestFile.Substring(0, manifestFile.LastIndexOf("\\")).Replace("\\\\?\\", "file:///"));
                     StageSynchronouslyViaExternalPowerShell(iItem, packageUri);
                     // The outcome of the external script is not read back. Staging counts as done
                     // only if the package is then found staged.
@@ -361,16 +361,16 @@ namespace MSIXDeploy.UserControls
                 // For every package with this manifest name, this removes the package for each
                 // user SID that has it. The second block then removes it for all users.
                 string psString = "(Get-AppxPackage -AllUsers -Name '" + EscapeForPsSingleQuotes(iItem.MatchingMountedPackage.Manifest_Name) + "') | foreach { $_.PackageUserInformation } | foreach { $_.UserSecurityId.Sid } | foreach { Remove-AppxPackage -User $_ -Package '" + EscapeForPsSingleQuotes(iItem.MatchingMountedPackage.PackageFullName) + "'} ";
-                using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
+                using (PowerShellProcessInstance psProcess = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
                 {
-                    string psGood = ipmo.Process.StartInfo.FileName;
+                    string psExePath = psProcess.Process.StartInfo.FileName;
                     // A 32-bit process is redirected from System32 to SysWOW64. The Sysnative
                     // alias reaches the 64-bit PowerShell instead, which the Appx cmdlets here
                     // need. The path is lowercased first so that the Replace match is
                     // case-insensitive.
-                    psGood = psGood.ToLowerInvariant().Replace("\\syswow64\\", "\\sysnative\\");
-                    ipmo.Process.StartInfo.FileName = psGood;
-                    using (Runspace rs = RunspaceFactory.CreateOutOfProcessRunspace(null, ipmo))
+                    psExePath = psExePath.ToLowerInvariant().Replace("\\syswow64\\", "\\sysnative\\");
+                    psProcess.Process.StartInfo.FileName = psExePath;
+                    using (Runspace rs = RunspaceFactory.CreateOutOfProcessRunspace(null, psProcess))
                     {
                         rs.Open();
                         using (PowerShell ps = PowerShell.Create())
@@ -393,13 +393,13 @@ namespace MSIXDeploy.UserControls
                 // Removal for all users. The flags are cleared when the call does not throw, even
                 // if PowerShell reported errors.
                 string psString = "Remove-AppxPackage -AllUsers -Package '" + EscapeForPsSingleQuotes(iItem.MatchingMountedPackage.PackageFullName) + "'";
-                using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
+                using (PowerShellProcessInstance psProcess = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
                 {
-                    string psGood = ipmo.Process.StartInfo.FileName;
+                    string psExePath = psProcess.Process.StartInfo.FileName;
                     // Same Sysnative redirect as in the per-user removal above.
-                    psGood = psGood.ToLowerInvariant().Replace("\\syswow64\\", "\\sysnative\\");
-                    ipmo.Process.StartInfo.FileName = psGood;
-                    using (Runspace rs = RunspaceFactory.CreateOutOfProcessRunspace(null, ipmo))
+                    psExePath = psExePath.ToLowerInvariant().Replace("\\syswow64\\", "\\sysnative\\");
+                    psProcess.Process.StartInfo.FileName = psExePath;
+                    using (Runspace rs = RunspaceFactory.CreateOutOfProcessRunspace(null, psProcess))
                     {
                         rs.Open();
                         using (PowerShell ps = PowerShell.Create())
@@ -438,13 +438,13 @@ namespace MSIXDeploy.UserControls
                     // instead of installing it from a bundle.
                     string psString1 = "Add-AppxPackage " + " -Path '" + EscapeForPsSingleQuotes(mManifestLocation) + "' " + " -DisableDevelopmentMode " + " -Register ";
 
-                    using (PowerShellProcessInstance ipmo = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
+                    using (PowerShellProcessInstance psProcess = new PowerShellProcessInstance(new Version(5, 1), null, null, false))
                     {
-                        string psGood = ipmo.Process.StartInfo.FileName;
+                        string psExePath = psProcess.Process.StartInfo.FileName;
                         // Same Sysnative redirect, so registration also runs in 64-bit PowerShell.
-                        psGood = psGood.ToLowerInvariant().Replace("\\syswow64\\", "\\sysnative\\");
-                        ipmo.Process.StartInfo.FileName = psGood;
-                        using (Runspace rs = RunspaceFactory.CreateOutOfProcessRunspace(null, ipmo))
+                        psExePath = psExePath.ToLowerInvariant().Replace("\\syswow64\\", "\\sysnative\\");
+                        psProcess.Process.StartInfo.FileName = psExePath;
+                        using (Runspace rs = RunspaceFactory.CreateOutOfProcessRunspace(null, psProcess))
                         {
                             rs.Open();
                             using (PowerShell ps = PowerShell.Create())
